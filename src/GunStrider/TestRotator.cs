@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace GunStrider {
+	public class TestRotator : MonoBehaviour {
+		public TestRotator() {
+		}
+	}
+}

@@ -1,0 +1,66 @@
+namespace IxriVo
+{
+    using System;
+    using System.Linq;
+    using System.Text;
+
+    public class LCsvWriter
+    {
+        private StringBuilder mBuilder;
+        private bool mLineFirst;
+        public LCsvWriter()
+        {
+            this.mBuilder = new StringBuilder();
+            this.mLineFirst = true;
+        }
+
+        public void Add(string value)
+        {
+            if (!this.mLineFirst)
+            {
+                this.mBuilder.Append(",");
+            }
+            if (value == null)
+            {
+                value = string.Empty;
+            }
+            bool flag = ((value != null) && (value.Length > 0)) && value.All(ch => char.IsWhiteSpace(ch));
+            if ((value.IndexOfAny(new char[] { '\n', ',', '"' }) != -1) || flag)
+            {
+                int length = this.mBuilder.Length;
+                this.mBuilder.Append("\"");
+                this.mBuilder.Append(value);
+                this.mBuilder.Append("\"");
+                if (value.Contains("\""))
+                {
+                    this.mBuilder.Replace("\"", "\"\"", length + 1, value.Length);
+                }
+            }
+            else
+            {
+                this.mBuilder.Append(value);
+            }
+            this.mLineFirst = false;
+        }
+
+        public void NewLine()
+        {
+            this.mBuilder.Append("\r\n");
+            this.mLineFirst = true;
+        }
+
+        public void AddLine(string[] line)
+        {
+            for (int i = 0; i < line.Length; i++)
+            {
+                this.Add(line[i]);
+            }
+            this.NewLine();
+        }
+
+        public override string ToString()
+        {
+            return this.mBuilder.ToString();
+        }
+    }
+}
