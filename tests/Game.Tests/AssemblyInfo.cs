@@ -1,0 +1,4 @@
+using Xunit;
+
+// The game keeps its services in static fields (Gun.*), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
