@@ -323,7 +323,7 @@ namespace GunStrider
 			var popup = GunPopupUI.Show(GunPopupUI.PopupType.Reward);
 
 			var rewardType = (data.rewardType == AchievementReward.Gold) ? GunPopupUI.RewardType.Gold : 
-							 (data.rewardType == AchievementReward.Asset) ? GunPopupUI.RewardType.Background : GunPopupUI.RewardType.Gold;
+							 (data.rewardType == AchievementReward.Asset) ? GunPopupUI.RewardType.BgAsset : GunPopupUI.RewardType.Gold;
 			popup.SetReward(rewardType, data.rewardValue);
 		}
 

@@ -1,7 +1,5 @@
 using IxriVo;
-using IxriVo.Materials;
 using IxriVo.Unity;
-using IxriVo.Unity.Materials;
 using UnityEngine;
 
 namespace GunStrider

@@ -337,7 +337,7 @@ namespace GunStrider
                 var viewportPos = mStage.Hud.WorldToViewport(hitEffectData.TargetWorldPos, 0f);
                 if (viewportPos.z > 0)
                 {
-                    mStage.PlayHitEffect(viewportPos);
+                    mStage.PlayHitEffect(viewportPos, null);
                 }
             }
             else if (actionData is SkillEffectBulletAction)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using IxriVo;
 using System.Linq;
-using UnityExtension;
 
 namespace GunStrider
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using IxriVo;
 using IxriVo.Unity;
-using UnityExtension;
 
 namespace GunStrider
 {

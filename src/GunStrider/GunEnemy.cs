@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using IxriVo;
 using IxriVo.Unity;
-using UnityExtension;
 
 namespace GunStrider
 {

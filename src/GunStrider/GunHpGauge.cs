@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngineEx;
 using IxriVo;
 using IxriVo.Unity;
 

@@ -104,7 +104,7 @@ namespace GunStrider
             }
             else if (mGun != null)
             {
-                mGun.EnqueMuzzleEffect();
+                mGun.EnqueMuzzleEffect(0f);
             }
             else if (mEtcAsset != null)
             {

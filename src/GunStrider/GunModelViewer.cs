@@ -309,7 +309,7 @@ namespace GunStrider
                 GunUIBase.SetLabel(mBase, "Background_ID/Label", mAccountName);
                 GunUIBase.SetLabel(mBase, "Background_ID/Character_ID", Gun.String.ShapeName(mAssetNameId));
             }
-            mBase.SetAction("Background_ID", OnNameClick, false);
+            GunClickable.SetAction(mBase, "Background_ID", OnNameClick, false);
         }
 
         /// <summary>

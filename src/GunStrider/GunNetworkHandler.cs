@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using BestHTTP.SocketIO;
 using IxriVo;
 using IxriVo.Unity;
 

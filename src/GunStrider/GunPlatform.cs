@@ -19,7 +19,7 @@ namespace GunStrider
 			#if UNITY_ANDROID
 				return new GunGooglePlay();
 			#elif UNITY_IOS
-				return new GunGameCenter();
+				return new GunAppStore();
 			#else
 				return new GunPlatform();
 			#endif

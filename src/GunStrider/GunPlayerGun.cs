@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngineEx;
 using IxriVo;
 
 namespace GunStrider

@@ -213,7 +213,7 @@ namespace GunStrider
 			Gun.LocalData.Save();
 			if (mPushToggle.Changed)
 			{
-				LocalBitFlags.SyncToServer();
+				LocalBitFlagsExt.SyncToServer();
 			}
 		}
 

@@ -209,7 +209,7 @@ public class GunShopUI : GunUIBase {
 				break;
 			case ShopItemType.Gun:
 				var gunId = shopData.data;
-				mModelViewer.SetGun(gunId);
+				mModelViewer.SetGun(gunId, 1, -1);
 				break;
 			case ShopItemType.Muffler:
 				var playerId = Gun.LocalData.RecentShapeId;
@@ -222,7 +222,7 @@ public class GunShopUI : GunUIBase {
 				break;
 			case ShopItemType.Gold:
 				string goldKey = shopData.data;
-				mModelViewer.SetEtcAsset("ETC/" + goldKey);
+				mModelViewer.SetEtcAsset("ETC/" + goldKey, -1);
 				break;
 		}
 		

@@ -436,7 +436,7 @@ namespace GunStrider
 
         private void OnPlayerDeath()
         {
-            if (mBulletTime.Step != GunBulletTime.StepType.None)
+            if (mBulletTime.Step != BulletStep.Inactive)
                 mBulletTime.OnPlayerDeath();
 
             mStageStat.SetBulletTimeFreeze(false);
@@ -475,7 +475,7 @@ namespace GunStrider
         public void PlayHitEffect(Vector2 viewportPos, GunNpcBase hitNpc, bool playerHit = false)
         {
             // normal particle effect
-            var hitObj = Gun.ObjectPool.Acquire(playerHit ? GunObjectPool.Type.Effect_HitPlayer : GunObjectPool.Type.Effect_Hit);
+            var hitObj = Gun.ObjectPool.Acquire(playerHit ? GunObjectPool.Type.Effect_HitEffectByEnemy : GunObjectPool.Type.Effect_HitEffect);
             var hitTransform = hitObj.transform;
             hitTransform.SetParent(mHudUI.Container, false);
 
@@ -509,9 +509,9 @@ namespace GunStrider
                 GunSceneData.SpawnPoint[startIndex + 2]
             };
 
-            // Selects one of four consecutive pool types starting at Effect_SkillBody, with the
+            // Selects one of four consecutive pool types starting at Effect_SkillBullet1, with the
             // advance level clamped to 0 to 3.
-            var poolType = (GunObjectPool.Type)(GunObjectPool.Type.Effect_SkillBody + LMath.Clamp(atk, 0, 3));
+            var poolType = (GunObjectPool.Type)(GunObjectPool.Type.Effect_SkillBullet1 + LMath.Clamp(atk, 0, 3));
 
             for (int i = 0; i < posArr.Length; i++)
             {

@@ -192,7 +192,7 @@ namespace GunStrider
 			gameObject.FindChild("Button/Share").SetActive(false);
 			
 			var gun = mPlayerModel.AttachedGun;
-			gun.SetVisible(false);
+			gun.SetVisible(false, false);
 			mPlayerModel.Anim.DeathPose(50f);
 			mPlayerModel.Material.SetEyeColor(mPlayerModel.EyeClose);
 			mTouchpad.ClickToShot = false;

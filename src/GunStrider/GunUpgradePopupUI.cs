@@ -41,8 +41,8 @@ namespace GunStrider
             mLeftViewer = new GunModelViewer(go.FindChild("Current_Weapon/ModelViewer"));
             mRightViewer = new GunModelViewer(go.FindChild("Next_Weapon/ModelViewer"));
 
-            mLeftViewer.SetGun(gunKey, level);
-            mRightViewer.SetGun(gunKey, level + 1);
+            mLeftViewer.SetGun(gunKey, level, 0);
+            mRightViewer.SetGun(gunKey, level + 1, 0);
 
             // Links the two model viewers so the current and next guns can be compared side by
             // side.

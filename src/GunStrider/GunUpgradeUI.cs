@@ -95,7 +95,7 @@ namespace GunStrider
 			// be empty or First throws.
 			mSelectedAdvanceKey = Gun.GameData.PlayerAdvanceData.First().Value.Extractkey();
 
-			GunClickable.SetAction(gameObject, "Gold/Background", () => OnGoldClick(), detectHover: false);
+			GunClickable.SetAction(gameObject, "Gold/Background", () => OnGoldClick(), actionOnPress: false);
 
 			// Called with null to fill gold, name and the current tab once every view above
 			// exists; it must stay after their construction.
@@ -296,7 +296,7 @@ namespace GunStrider
 				shopObj.transform.localPosition = new Vector3(withoutLeft ? 0 : -105f, 0, 0);
 
 				// An unowned gun is previewed at level 1.
-				mModelViewer.SetGun(gunKey, level: LMath.Max(1, gunLevel));
+				mModelViewer.SetGun(gunKey, LMath.Max(1, gunLevel), -1);
 			}
 		}
 

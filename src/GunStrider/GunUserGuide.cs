@@ -181,7 +181,7 @@ namespace GunStrider {
 				// has not been received and has a reward type counts.
 				for(int step = info.RewardReceivedStep + 1; step <= info.CompletedStep; step++) {
 					var data = list[step - 1];
-					if(data.rewardType != AchievementRewardType.None)
+					if(data.rewardType != AchievementReward.None)
 						return true;
 				}
 			}

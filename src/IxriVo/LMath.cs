@@ -136,6 +136,7 @@ namespace IxriVo
         }
 
         public const float PI = 3.1415925f;
+        public const float PI0_5 = PI * 0.5f;
         public static float DegToRad(float degree)
         {
             return degree * (PI / 180.0f);
