@@ -20,7 +20,7 @@ namespace IxriVo
             return a <= b ? a : b;
         }
 
-        public static float Min(float a, float b)
+        public static float Min(this float a, float b)
         {
             return a > b ? b : a;
         }
@@ -45,7 +45,7 @@ namespace IxriVo
             return x > 0.0f ? 1 : (x < 0.0f ? -1 : 0);
         }
 
-        public static float Clamp(float x, float min, float max)
+        public static float Clamp(this float x, float min, float max)
         {
             return x < min ? min : (max < x ? max : x);
         }
@@ -55,19 +55,19 @@ namespace IxriVo
             return x < min ? min : (max < x ? max : x);
         }
 
-        public static float Saturate(float x)
+        public static float Saturate(this float x)
         {
             // Clamps to exactly 0 or 1, which is what the tweens rely on for their exact end
             // check.
             return Clamp(x, 0, 1);
         }
 
-        public static float Lerp(float a, float b, float x)
+        public static float Lerp(this float a, float b, float x)
         {
             return a + (b - a) * x;
         }
 
-        public static float Ratio(float x, float min, float max)
+        public static float Ratio(this float x, float min, float max)
         {
             // When min equals max the result steps from 0 to 1 at max, which avoids a division by
             // zero.
@@ -194,7 +194,7 @@ namespace IxriVo
             return (int)Math.Floor((double)x);
         }
 
-        public static int Round(float x)
+        public static int Round(this float x)
         {
             return (int)Math.Round((double)x);
         }
@@ -214,7 +214,7 @@ namespace IxriVo
             return (float)Math.Sqrt((double)x);
         }
 
-        public static float Pow(float baseVal, float power)
+        public static float Pow(this float baseVal, float power)
         {
             return (float)Math.Pow((double)baseVal, (double)power);
         }

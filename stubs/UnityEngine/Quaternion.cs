@@ -59,7 +59,7 @@ namespace UnityEngine
         static float Wrap(float deg)
         {
             deg %= 360f;
-            return deg < 0f ? deg + 360f : deg;
+            return deg < 0f ? deg + 360f : deg + 0f; // + 0f turns -0 into 0
         }
 
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
