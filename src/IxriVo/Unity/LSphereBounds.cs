@@ -62,12 +62,12 @@ namespace IxriVo.Unity
             for(int i=0; i < Spheres.Length; ++i)
             {
                 var s = Spheres[i];
-                Vector3 sphere_pos = s.Bone.position;
+                Vector3 sphere_pos = s.Bone.TransformPoint(s.Offset);
                 Vector3 diff = sphere_pos - ray.origin;
                 float t0 = Vector3.Dot(ray.direction, diff);
                 // Squared distance from the bone to the line through the ray, compared with the
                 // squared radius so no square root is needed.
-                if((diff - t0 * ray.direction).sqrMagnitude < s.Radius * s.Radius)
+                if(t0 >= 0 && (diff - t0 * ray.direction).sqrMagnitude < s.Radius * s.Radius)
                 {
                     return true;
                 }

@@ -1,0 +1,61 @@
+// Stand-in for UnityEngine.WWW: a real HTTP request (GET, or POST with body and headers), answered before the next frame.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+
+namespace UnityEngine
+{
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        static HttpClient sClient = new HttpClient();
+
+        public bool isDone { get; private set; }
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public byte[] bytes { get; private set; }
+        public string error { get; private set; }
+        public Dictionary<string, string> responseHeaders { get; private set; }
+        public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }
+        public override bool keepWaiting { get { return !isDone; } }
+
+        public WWW(string url) : this(url, null, null)
+        {
+        }
+
+        // Game time runs faster than real time, so the request is awaited here and done when created.
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+            if (postData != null)
+                request.Content = new ByteArrayContent(postData);
+            if (headers != null)
+                foreach (var header in headers)
+                    if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
+                        request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            responseHeaders = new Dictionary<string, string>();
+            bytes = new byte[0];
+            try
+            {
+                using (var response = sClient.Send(request))
+                {
+                    foreach (var header in response.Headers)
+                        responseHeaders[header.Key] = string.Join(", ", header.Value);
+                    foreach (var header in response.Content.Headers)
+                        responseHeaders[header.Key] = string.Join(", ", header.Value);
+                    bytes = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+                    if (!response.IsSuccessStatusCode)
+                        error = (int)response.StatusCode + " " + response.ReasonPhrase;
+                }
+            }
+            catch (HttpRequestException)
+            {
+                var uri = new Uri(url);
+                error = "Failed to connect to " + uri.Host + ":" + uri.Port;
+            }
+            isDone = true;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
