@@ -1,0 +1,45 @@
+// Not part of any SDK: the hidden object on which the SDK stand-ins call back later, in game time.
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace Plugins
+{
+    internal class StandInRunner : MonoBehaviour
+    {
+        static StandInRunner mInstance;
+
+        // Calls the action after that much game time; 0 means on the next frame, as an SDK answers.
+        public static void Later(float seconds, Action action)
+        {
+            if (mInstance == null)
+                mInstance = new GameObject("SdkStandIns").AddComponent<StandInRunner>();
+            mInstance.StartCoroutine(Run(seconds, action));
+        }
+
+        static IEnumerator Run(float seconds, Action action)
+        {
+            if (seconds > 0)
+                yield return new WaitForSeconds(seconds);
+            else
+                yield return null;
+            action();
+        }
+
+        // The local player every sign-in stand-in signs in, from the environment with a plain default.
+        public static string PlayerId
+        {
+            get { return FromEnvironment("GAME_PLAYER_ID", "1"); }
+        }
+        public static string PlayerName
+        {
+            get { return FromEnvironment("GAME_PLAYER_NAME", "Player"); }
+        }
+
+        static string FromEnvironment(string name, string plain)
+        {
+            string value = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(value) ? plain : value;
+        }
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for Unity Ads (UnityEngine.Advertisements): ready after initialisation; showing plays a blank ad that finishes after its length in game time.
+using System;
+using Plugins;
+
+namespace UnityEngine.Advertisements
+{
+    public enum PlacementState
+    {
+        Ready = 0,
+        NotAvailable = 1,
+        Waiting = 3,
+    }
+
+    public enum ShowResult
+    {
+        Finished = 2,
+    }
+
+    public class ShowOptions
+    {
+        public Action<ShowResult> resultCallback { get; set; }
+    }
+
+    public static class Advertisement
+    {
+        // Game time a blank ad plays, longer than the 5 s the game requires of a view.
+        const float AdLength = 6f;
+
+        static bool mInitialized;
+
+        public static string version { get { return "stand-in"; } }
+
+        public static void Initialize(string gameId, bool testMode)
+        {
+            mInitialized = true;
+        }
+
+        public static bool IsReady(string placementId)
+        {
+            return mInitialized;
+        }
+
+        public static PlacementState GetPlacementState(string placementId)
+        {
+            return mInitialized ? PlacementState.Ready : PlacementState.NotAvailable;
+        }
+
+        public static void Show(string placementId, ShowOptions showOptions)
+        {
+            if (!mInitialized)
+                return;
+            StandInRunner.Later(AdLength, () =>
+            {
+                if (showOptions != null && showOptions.resultCallback != null)
+                    showOptions.resultCallback(ShowResult.Finished);
+            });
+        }
+    }
+}
