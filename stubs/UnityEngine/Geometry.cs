@@ -78,9 +78,10 @@ namespace UnityEngine
         {
             Vector3 o = ray.origin, d = ray.direction, lo = min, hi = max;
             float tmin = 0f, tmax = float.MaxValue;
-            distance = 0f;
-            return Slab(o.x, d.x, lo.x, hi.x, ref tmin, ref tmax) && Slab(o.y, d.y, lo.y, hi.y, ref tmin, ref tmax)
-                && Slab(o.z, d.z, lo.z, hi.z, ref tmin, ref tmax) && (distance = tmin) >= 0f;
+            bool hit = Slab(o.x, d.x, lo.x, hi.x, ref tmin, ref tmax) && Slab(o.y, d.y, lo.y, hi.y, ref tmin, ref tmax)
+                && Slab(o.z, d.z, lo.z, hi.z, ref tmin, ref tmax);
+            distance = hit ? tmin : 0f;
+            return hit;
         }
 
         static bool Slab(float o, float d, float lo, float hi, ref float tmin, ref float tmax)
