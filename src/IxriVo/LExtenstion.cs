@@ -18,6 +18,16 @@ namespace IxriVo
             return !string.IsNullOrEmpty(s);
         }
 
+        public static string Fmt(this string fmt, params object[] args)
+        {
+            return string.Format(fmt, args);
+        }
+
+        public static T FromJson<T>(this string json)
+        {
+            return LJson.FromJson<T>(json);
+        }
+
         public static bool IsEmpty(this string s)
         {
             const bool yes = true;
@@ -301,6 +311,15 @@ namespace IxriVo
             for (int i = 0, count = tm.childCount; i < count; ++i)
             {
                 yield return tm.GetChild(i);
+            }
+        }
+
+        // Children go at the end of the frame, as with Destroy.
+        public static void DestroyChildren(this Transform tm)
+        {
+            foreach (Transform child in tm)
+            {
+                UnityEngine.Object.Destroy(child.gameObject);
             }
         }
 
