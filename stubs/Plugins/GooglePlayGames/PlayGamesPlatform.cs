@@ -102,28 +102,3 @@ namespace GooglePlayGames.BasicApi
     }
 }
 
-// Namespaces the game imports without using any of their types.
-namespace GooglePlayGames.BasicApi.Multiplayer
-{
-    internal static class NamespaceMark
-    {
-    }
-}
-namespace GooglePlayGames.BasicApi.Nearby
-{
-    internal static class NamespaceMark
-    {
-    }
-}
-namespace GooglePlayGames.BasicApi.SavedGame
-{
-    internal static class NamespaceMark
-    {
-    }
-}
-namespace GooglePlayGames.OurUtils
-{
-    internal static class NamespaceMark
-    {
-    }
-}

@@ -1,4 +1,4 @@
-// Stand-in for Stan's Assets' common parts: SA.Common.Models.Result, SA.Common.Pattern.Singleton<T> and the SA.Common.Data namespace.
+// Stand-in for Stan's Assets' common parts: SA.Common.Models.Result, SA.Common.Pattern.Singleton<T>.
 using UnityEngine;
 
 namespace SA.Common.Models
@@ -32,13 +32,5 @@ namespace SA.Common.Pattern
                 return mInstance;
             }
         }
-    }
-}
-
-namespace SA.Common.Data
-{
-    // The game imports this namespace without using any of its types.
-    internal static class NamespaceMark
-    {
     }
 }
