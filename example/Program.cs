@@ -1,0 +1,105 @@
+// The host's part: puts the scene's own scripts on scene objects, as loading the scene would, runs frames, and
+// reads commands from standard input, one a line (the game is paused between them):
+//   wait SECONDS | tap PATH | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 | key escape | show [PATH] | quit
+using System;
+using System.Globalization;
+using System.IO;
+using GunStrider;
+using UnityEngine;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            Start();
+            Host.RunSeconds(1f);
+            string line;
+            while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                var args = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (args.Length == 0)
+                    continue;
+                if (args[0] == "quit")
+                    break;
+                try
+                {
+                    Run(args, Console.Out);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: " + e.Message);
+                }
+            }
+        }
+
+        // What loading the game's scene does: its own scripts on their objects, the context last so that
+        // its Awake runs Gun.Init with the others in place.
+        public static void Start()
+        {
+            Camera.main.gameObject.AddComponent<CameraFovUtil>();
+            GameObject.Find("NGUI/DevPanel").AddComponent<GunDevPanel>();
+            var game = GameObject.Find("Game");
+            game.AddComponent<GunAssets>();
+            game.AddComponent<GunContext>();
+        }
+
+        public static void Run(string[] args, TextWriter output)
+        {
+            switch (args[0])
+            {
+                case "wait":
+                    Host.RunSeconds(Number(args[1]));
+                    break;
+                case "tap":
+                    Host.Click(GameObject.Find(args[1]));
+                    break;
+                case "touch":
+                    Host.Touch(new Vector2(Number(args[1]), Number(args[2])), args.Length > 3 ? Number(args[3]) : 0f);
+                    break;
+                case "drag":
+                    Host.Drag(new Vector2(Number(args[1]), Number(args[2])), new Vector2(Number(args[3]), Number(args[4])));
+                    break;
+                case "key":
+                    Host.PressKey(args[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), args[1], true));
+                    break;
+                case "show":
+                    Show(GameObject.Find(args.Length > 1 ? args[1] : "NGUI").transform, "", output);
+                    break;
+                default:
+                    output.WriteLine("unknown command: " + args[0]);
+                    break;
+            }
+        }
+
+        static float Number(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        // The active objects under tm, one a line and indented by depth, with their label texts and, for
+        // objects with a collider, the screen position of its centre.
+        static void Show(Transform tm, string indent, TextWriter output)
+        {
+            if (!tm.gameObject.activeInHierarchy)
+                return;
+            var line = indent + tm.name;
+            var label = tm.GetComponent<UILabel>();
+            if (label != null && !string.IsNullOrEmpty(label.text))
+                line += " \"" + label.text + "\"";
+            var box = tm.GetComponent<BoxCollider>();
+            if (box != null && box.enabled)
+            {
+                var camera = tm.root.name == "NGUI" ? GameObject.Find("NGUI/Camera").GetComponent<Camera>() : Camera.main;
+                var pos = camera.WorldToScreenPoint(tm.TransformPoint(box.center));
+                line += string.Format(CultureInfo.InvariantCulture, " @ {0:0} {1:0}", pos.x, pos.y);
+            }
+            output.WriteLine(line);
+            for (int i = 0; i < tm.childCount; ++i)
+            {
+                Show(tm.GetChild(i), indent + "  ", output);
+            }
+        }
+    }
+}
