@@ -85,12 +85,14 @@ namespace Example
             if (!tm.gameObject.activeInHierarchy)
                 return;
             var line = indent + tm.name;
-            var label = tm.GetComponent<UILabel>();
-            if (label != null && !string.IsNullOrEmpty(label.text))
-                line += " \"" + label.text + "\"";
-            var box = tm.GetComponent<BoxCollider>();
-            if (box != null && box.enabled)
+            // The plural lookups, as GetComponent would give a placeholder object a blank one.
+            var labels = tm.GetComponents<UILabel>();
+            if (labels.Length > 0 && !string.IsNullOrEmpty(labels[0].text))
+                line += " \"" + labels[0].text + "\"";
+            var boxes = tm.GetComponents<BoxCollider>();
+            if (boxes.Length > 0 && boxes[0].enabled)
             {
+                var box = boxes[0];
                 var camera = tm.root.name == "NGUI" ? GameObject.Find("NGUI/Camera").GetComponent<Camera>() : Camera.main;
                 var pos = camera.WorldToScreenPoint(tm.TransformPoint(box.center));
                 line += string.Format(CultureInfo.InvariantCulture, " @ {0:0} {1:0}", pos.x, pos.y);
