@@ -1,0 +1,29 @@
+// Stand-in for NGUI's EventDelegate: a callback held in a widget's event list (onClick, onSubmit...).
+using System.Collections.Generic;
+
+public class EventDelegate
+{
+    public delegate void Callback();
+
+    Callback mCallback;
+
+    public EventDelegate(Callback call)
+    {
+        mCallback = call;
+    }
+
+    public void Execute()
+    {
+        if (mCallback != null) mCallback();
+    }
+
+    // Runs every delegate of the list; a copy is walked, since a callback may change the list.
+    public static void Execute(List<EventDelegate> list)
+    {
+        if (list == null) return;
+        foreach (EventDelegate del in list.ToArray())
+        {
+            if (del != null) del.Execute();
+        }
+    }
+}
