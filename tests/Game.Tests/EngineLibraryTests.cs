@@ -1,12 +1,61 @@
+using System.Collections.Generic;
+using IxriVo;
 using IxriVo.Unity;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // The maker's library parts that stand on the engine's objects: the object pool, the audio bypass.
+    // The maker's library parts that stand on the engine's objects: hierarchy and timing helpers, the object
+    // pool, the audio bypass.
     public class EngineLibraryTests
     {
+        class Runner : MonoBehaviour { }
+
+        [Fact]
+        public void FindChildTakesAPathAndSearchForNameFindsInactiveObjects()
+        {
+            Host.Reset();
+            var root = new GameObject("Root");
+            var panel = new GameObject("Panel");
+            panel.transform.SetParent(root.transform, false);
+            var label = new GameObject("Label");
+            label.transform.SetParent(panel.transform, false);
+            label.SetActive(false);
+
+            Assert.Same(label, root.FindChild("Panel/Label"));
+            Assert.Null(root.FindChild("Label"));
+            Assert.Same(label.transform, root.transform.FindChild<Transform>("Panel/Label"));
+            Assert.Same(label, root.SearchForName("Label"));
+            Assert.Same(root, root.SearchForName("Root"));
+            Assert.Null(root.SearchForName("Missing"));
+        }
+
+        [Fact]
+        public void DelayedCallAndFloatLerpRunOverFramesToTheEndValueAndFinishOnce()
+        {
+            Host.Reset();
+            var runner = new GameObject("Runner").AddComponent<Runner>();
+            var values = new List<float>();
+            var phases = new List<KeyValuePair<int, float>>();
+            int finished = 0, phasesFinished = 0, called = 0;
+            runner.FloatLerp(0f, 10f, 0.5f, v => values.Add(v), () => finished++);
+            runner.FloatLerp(new[] { 0.1f, 0f, 0.2f }, (i, t) => phases.Add(new KeyValuePair<int, float>(i, t)), () => phasesFinished++);
+            runner.DelayedCall(0.25f, () => called++);
+
+            Host.RunSeconds(0.2f);
+            Assert.Equal(0, called);
+            Assert.InRange(values[values.Count - 1], 3f, 5f);
+            Host.RunSeconds(1f);
+            Assert.Equal(1, called);
+            Assert.Equal(10f, values[values.Count - 1]);
+            Assert.Single(values, v => v == 10f);
+            Assert.Equal(1, finished);
+            Assert.Equal(new KeyValuePair<int, float>(1, 1f), phases.Find(p => p.Key == 1));
+            Assert.Equal(new KeyValuePair<int, float>(2, 1f), phases[phases.Count - 1]);
+            Assert.Equal(1, phasesFinished);
+        }
+
         [Fact]
         public void PoolHandsOutUnderTheParentAndTakesBackInactiveUnderTheContainer()
         {
