@@ -86,6 +86,11 @@ namespace UnityEngine
                 return;
             }
             mDone = true;
+            // Whoever waits on this coroutine resumes at once, as in Unity.
+            foreach (var waiter in PlayerLoop.sCoroutines.ToArray())
+            {
+                if (waiter.mWaitFor == this && !waiter.mDone) { waiter.Step(); }
+            }
         }
     }
 }
