@@ -61,6 +61,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PlaneProjectionLandsWhereTheLightRayMeetsThePlane()
+        {
+            var light = new Vector3(3, 10, 1);
+            var projector = new LPlaneProjector();
+            projector.CreateQuadObject(new GameObject("Root").transform, new Material());
+            projector.SetPerspectiveProjection(new Plane(Vector3.up, Vector3.zero), light);
+            projector.SetProjectionMaterial(new Material(), Color.black);
+            projector.SetRenderList(new Renderer[0], Spheres(new Vector3(0, 1, 0), Vector3.zero, 0.5f));
+            projector.UpdateProjection();
+
+            foreach (var p in new[] { new Vector3(0.2f, 1.1f, -0.1f), new Vector3(-0.3f, 0.8f, 0.25f) })
+            {
+                var onPlane = light + (p - light) * (light.y / (light.y - p.y));
+                // The quad spans the projected bounds, with uv 0..1 across its unit local square,
+                // just above the plane.
+                Vector2 uv = projector.TransformToUV(p);
+                var hit = projector.QuadObject.TransformPoint(new Vector3(uv.x - 0.5f, uv.y - 0.5f, 0));
+                Near(onPlane, hit, 0.02f);
+            }
+        }
+
+        [Fact]
         public void RRMeshHandsMeshesRoundRobin()
         {
             var rr = new LRRMesh(2, 4);

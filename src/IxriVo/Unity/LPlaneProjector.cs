@@ -164,7 +164,7 @@ namespace IxriVo.Unity {
 
             var uv = TransformToUV(viewPos);
 
-            mQuadMaterial.SetVector(LUnityConst.Property_PivotUV, uv);
+            mQuadMaterial.SetVector(LUnityConst.Property_PivotUV, (Vector3)uv);
         }
 
         /// <summary>
