@@ -5,10 +5,8 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public float orthographicSize = 5f;
         public bool orthographic;
-        public float depth;
         public Rect rect = new Rect(0, 0, 1, 1);
 
         // The scene's main camera: the placeholder object "Main Camera" with a Camera, made on first use.
