@@ -33,6 +33,12 @@ namespace UnityEngine
             Debug.LogException(e);
         }
 
+        // The scene's root objects, in creation order (for listing the scene).
+        public static GameObject[] Roots()
+        {
+            return PlayerLoop.sObjects.FindAll(go => !go.mDestroyed && !go.mAsset && go.transform.parent == null).ToArray();
+        }
+
         // One frame, with the input fed for it.
         public static void Step()
         {
