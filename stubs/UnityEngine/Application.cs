@@ -82,7 +82,7 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly List<string> sLayers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+        static readonly List<string> sLayers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
 
         // The project's own layers (its settings aren't shipped) get the user layers from 8 on, first asked first.
         public static int NameToLayer(string layerName)

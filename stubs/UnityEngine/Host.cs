@@ -1,7 +1,7 @@
 // Host API of the engine stand-in (not part of Unity): the start program (example/) and the tests drive the
 // player loop and feed input through it. A frame is 1/60 s of game time scaled by Time.timeScale; per frame:
 // Start, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys (Awake/OnEnable run on AddComponent).
-// Touch/Drag/PressKey/Click run the frames they need; Click delivers OnPress(true), OnPress(false), OnClick to
+// FeedTouch/Touch/Drag/PressKey/Click run the frames they need; Click delivers OnPress(true), OnPress(false), OnClick to
 // the object's components as NGUI's UICamera does, and raises Pointer first so the NGUI stand-in can follow.
 using System;
 using System.Collections.Generic;
@@ -138,7 +138,8 @@ namespace UnityEngine
             PointerTarget = null;
         }
 
-        static void FeedTouch(Vector2 position, Vector2 delta, TouchPhase phase)
+        // One frame with one touch in the given phase (a Began touch also presses mouse button 0).
+        public static void FeedTouch(Vector2 position, Vector2 delta, TouchPhase phase)
         {
             sNextTouches.Add(new Touch { fingerId = 0, position = position, deltaPosition = delta, phase = phase });
             Step();
