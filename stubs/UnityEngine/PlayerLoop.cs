@@ -15,24 +15,29 @@ namespace UnityEngine
         internal static readonly List<Coroutine> sCoroutines = new List<Coroutine>();
         internal static readonly List<KeyValuePair<Object, double>> sDestroyQueue = new List<KeyValuePair<Object, double>>();
         internal static bool sInEndOfFrame;
-        static readonly Dictionary<(Type, string), MethodInfo[]> sMethods = new Dictionary<(Type, string), MethodInfo[]>();
+        static readonly Dictionary<(Type, string), List<KeyValuePair<MethodInfo, Type>>> sMethods = new Dictionary<(Type, string), List<KeyValuePair<MethodInfo, Type>>>();
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        // The script's own methods named so, found up to the engine's base classes.
-        static MethodInfo[] Methods(Type type, string name)
+        // The script's own methods named so (with their parameter type, null for none), found up to the
+        // engine's base classes.
+        static List<KeyValuePair<MethodInfo, Type>> Methods(Type type, string name)
         {
-            MethodInfo[] found;
+            List<KeyValuePair<MethodInfo, Type>> found;
             if (!sMethods.TryGetValue((type, name), out found))
             {
-                var list = new List<MethodInfo>();
+                found = new List<KeyValuePair<MethodInfo, Type>>();
                 for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 {
                     foreach (var m in t.GetMethods(Members))
                     {
-                        if (m.Name == name && m.GetParameters().Length <= 1 && !list.Exists(o => o.GetBaseDefinition() == m.GetBaseDefinition())) { list.Add(m); }
+                        var ps = m.GetParameters();
+                        if (m.Name == name && ps.Length <= 1 && !found.Exists(o => o.Key.GetBaseDefinition() == m.GetBaseDefinition()))
+                        {
+                            found.Add(new KeyValuePair<MethodInfo, Type>(m, ps.Length == 0 ? null : ps[0].ParameterType));
+                        }
                     }
                 }
-                sMethods[(type, name)] = found = list.ToArray();
+                sMethods[(type, name)] = found;
             }
             return found;
         }
@@ -41,18 +46,18 @@ namespace UnityEngine
         // without it. Exceptions are logged and the loop goes on.
         internal static bool Call(Component c, string name, object value, bool withValue)
         {
-            var methods = Methods(c.GetType(), name);
             MethodInfo method = null;
-            foreach (var m in methods)
+            bool passValue = false;
+            foreach (var m in Methods(c.GetType(), name))
             {
-                var ps = m.GetParameters();
-                if (ps.Length == 1 && withValue && (value == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(value))) { method = m; break; }
-                if (ps.Length == 0 && method == null) { method = m; }
+                var p = m.Value;
+                if (p != null && withValue && (value == null ? !p.IsValueType : p.IsInstanceOfType(value))) { method = m.Key; passValue = true; break; }
+                if (p == null && method == null) { method = m.Key; }
             }
             if (method == null) { return false; }
             try
             {
-                object result = method.Invoke(c, method.GetParameters().Length == 0 ? null : new[] { value });
+                object result = method.Invoke(c, passValue ? new[] { value } : null);
                 if (result is IEnumerator routine && c is MonoBehaviour mb) { mb.StartCoroutine(routine); }
             }
             catch (TargetInvocationException e)
