@@ -101,7 +101,7 @@ namespace UnityEngine
             return mComponents.FindAll(c => type.IsInstanceOfType(c)).ToArray();
         }
 
-        public T[] GetComponents<T>() { return Collect<T>(false, true, false).ToArray(); }
+        public T[] GetComponents<T>() { return Collect<T>(true, true, false).ToArray(); }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
