@@ -139,9 +139,9 @@ namespace Game.Tests
             Near(new Vector3(1.1f, 1.1f, 1.1f), box.Size);
 
             // The ray test uses the sphere's offset centre, and only what lies ahead of the ray.
-            Assert.True(bounds.Intersect(new Ray(new Vector3(1, 3, -5), new Vector3(0, 0, 1))));
-            Assert.False(bounds.Intersect(new Ray(new Vector3(1, 2, -5), new Vector3(0, 0, 1))));
-            Assert.False(bounds.Intersect(new Ray(new Vector3(1, 3, 5), new Vector3(0, 0, 1))));
+            Assert.True(bounds.Intersect(new Ray(new Vector3(1, 3, -5), Vector3.forward)));
+            Assert.False(bounds.Intersect(new Ray(new Vector3(1, 2, -5), Vector3.forward)));
+            Assert.False(bounds.Intersect(new Ray(new Vector3(1, 3, 5), Vector3.forward)));
         }
     }
 }
