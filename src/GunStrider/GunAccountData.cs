@@ -21,17 +21,12 @@ namespace GunStrider
         /// Measures the achievements are counted by, and the one-off conditions (AchievementCondition).
         /// </summary>
         [ProtoContract]
-        public class AchieveMeasureT
+        public partial class AchieveMeasureT
         {
             // achievement id -> measured amount
             [ProtoMember(1)] public Dictionary<int, int> Counts = new Dictionary<int, int>();
             // bit n = AchievementCondition n
             [ProtoMember(2)] public int Flags;
-
-            public bool HaveFlag(AchievementCondition c)
-            {
-                return (Flags & (1 << (int)c)) != 0;
-            }
         }
 
         [ProtoMember(1)] public string Id;
@@ -136,34 +131,11 @@ namespace GunStrider
             return record;
         }
 
-        /// <summary>
-        /// The highest story stage cleared (story ids are the stage numbers), 0 for none.
-        /// </summary>
-        public int GetMaxClearedStageId()
-        {
-            int max = 0;
-            foreach (var stageId in Records.Keys)
-            {
-                if (StageId.IsStaging(stageId) && stageId > max)
-                    max = stageId;
-            }
-            return max;
-        }
-
         public AchievementStepInfo GetAchievementStepInfo(int achieveId)
         {
             int value;
             Achievements.TryGetValue(achieveId, out value);
             return new AchievementStepInfo(value);
-        }
-
-        /// <summary>
-        /// The step being worked on: the one after the last completed, or null when all are done.
-        /// </summary>
-        public GunGameData.AchievementDataT GetAchievementActiveStep(int achieveId, List<GunGameData.AchievementDataT> steps)
-        {
-            int completed = GetAchievementStepInfo(achieveId).CompletedStep;
-            return completed < steps.Count ? steps[completed] : null;
         }
     }
 
@@ -189,24 +161,5 @@ namespace GunStrider
         }
 
         public int Value { get { return CompletedStep | (RewardReceivedStep << 16); } }
-    }
-
-    public static class GunAchievement
-    {
-        public class Progress
-        {
-            public int Current;
-            public int Required;
-        }
-
-        /// <summary>
-        /// How far the account is with a step: its measured amount against the step's value.
-        /// </summary>
-        public static Progress GetProgress(GunAccount account, GunGameData.AchievementDataT step)
-        {
-            int current;
-            account.AchieveMeasure.Counts.TryGetValue(step.id, out current);
-            return new Progress() { Current = current, Required = step.value };
-        }
     }
 }

@@ -16,6 +16,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AchievementValueDecodesToCompletedAndRewardedSteps()
+        {
+            var account = new GunAccount();
+            account.Achievements[7] = new AchievementStepInfo(3, 1).Value;
+            var info = account.GetAchievementStepInfo(7);
+            Assert.Equal(3, info.CompletedStep);
+            Assert.Equal(1, info.RewardReceivedStep);
+            Assert.Equal(0, account.GetAchievementStepInfo(8).CompletedStep);
+        }
+
+        [Fact]
         public void StringTableParsesQuotedCsvSwitchesLanguageAndSubstitutes()
         {
             var csv = "ID,ENG,KOR\r\n" +
