@@ -55,7 +55,7 @@ namespace GunStrider
     public partial class PlayerStat
     {
         /// <summary>
-        /// Sums the stat bonuses of the gun, the extra bonus (a video ad's) and, unless
+        /// Sums the stat bonuses of the gun, the shape, the extra bonus (a video ad's) and, unless
         /// withoutAdvance, the account's advances at their levels.
         /// </summary>
         public static PlayerStat FromAccount(GunAccount account, GunGameData.GunDataT gunData, GunGameData.ShapeDataT shapeData,
@@ -63,6 +63,7 @@ namespace GunStrider
         {
             var stat = new PlayerStat();
             stat.Add(gunData);
+            stat.Add(shapeData);
             stat.Add(extra);
             if (withoutAdvance == false)
             {
