@@ -94,7 +94,7 @@ namespace IxriVo.Packet
                 sb.Append(Enum.ToObject(type, (long)value));
             else if (type == typeof(ulong) || type == typeof(uint))
                 sb.Append(value);
-            else if (fixedSize && (type == typeof(int) || type == null))
+            else if (fixedSize && type == typeof(int))
                 sb.Append((int)value);
             else
                 sb.Append((long)value);
