@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using GunStrider;
 using IxriVo;
 using Xunit;
@@ -24,6 +25,14 @@ namespace Game.Tests
             Assert.Equal(3, info.CompletedStep);
             Assert.Equal(1, info.RewardReceivedStep);
             Assert.Equal(0, account.GetAchievementStepInfo(8).CompletedStep);
+
+            // The active step follows the last completed one; none once all are completed.
+            var steps = new List<GunGameData.AchievementDataT>();
+            for (int step = 1; step <= 4; ++step)
+                steps.Add(new GunGameData.AchievementDataT { id = 7, step = step });
+            Assert.Equal(4, account.GetAchievementActiveStep(7, steps).step);
+            account.Achievements[7] = new AchievementStepInfo(4, 4).Value;
+            Assert.Null(account.GetAchievementActiveStep(7, steps));
         }
 
         [Fact]
