@@ -102,7 +102,6 @@ namespace GameServerStandIn
         void Answer(HttpListenerContext ctx)
         {
             string path = ctx.Request.Url.AbsolutePath.Trim('/');
-            byte[] key = null;
             byte[] body;
             using (var ms = new MemoryStream())
             {
@@ -118,7 +117,7 @@ namespace GameServerStandIn
                 Func<Session, byte[], object> handler;
                 if (ctx.Request.HttpMethod != "POST" || mHandlers.TryGetValue(path, out handler) == false)
                     throw new ServerError(ErrGeneric);
-                key = Convert.FromBase64String(ctx.Request.Headers["x-dm-c"] ?? string.Empty);
+                byte[] key = Convert.FromBase64String(ctx.Request.Headers["x-dm-c"] ?? string.Empty);
                 byte[] req = key.Decrypt(body);
                 lock (mLock)
                 {
