@@ -50,7 +50,7 @@ namespace GameServerStandIn
             On<C_LeaderBoard>("LeaderBoard", (s, req) => new S_LeaderBoard
             {
                 AdditionalRank = req.AdditionalRank,
-                Data = req.RankStart > 0 ? Board(s.Account, req.Difficulty, req.RankStart, req.RankStop) : Board(s.Account, req.Difficulty, 1, LeaderBoardPage),
+                Data = Board(s.Account, req.Difficulty, req.RankStart, req.RankStop),
             });
             On<C_PurchasePrepare>("PurchasePrepare", (s, req) => new S_PurchasePrepare { ServerKey = ShopItem(req.ProductId).productId + "_" + NewId() });
             On<C_Purchase>("Purchase", Purchase);
@@ -102,7 +102,7 @@ namespace GameServerStandIn
             };
             // Only the ranking difficulties have boards.
             if (StageId.IsRanking(req.LastRankingStageId) && StageId.GetDifficulty(req.LastRankingStageId) != StageDifficulty.Easy)
-                rsp.RankingData = Board(account, StageId.GetDifficulty(req.LastRankingStageId), 1, LeaderBoardPage);
+                rsp.RankingData = Board(account, StageId.GetDifficulty(req.LastRankingStageId), 0, 0);
             return rsp;
         }
 
@@ -273,7 +273,8 @@ namespace GameServerStandIn
             return Ranked(stageId).IndexOf(account) + 1;
         }
 
-        // Global ranks start..stop, the player and the friends who have a record.
+        // Global ranks start..stop (without them, a page around the player's rank), the player and
+        // the friends who have a record.
         LeaderBoardData Board(GunAccount me, StageDifficulty difficulty, int start, int stop)
         {
             int stageId = StageId.Ranking(difficulty);
@@ -282,6 +283,11 @@ namespace GameServerStandIn
             mFriends.TryGetValue(me.Id, out friends);
 
             var data = new LeaderBoardData { Difficulty = difficulty, MyRank2 = ranked.IndexOf(me) + 1 };
+            if (start <= 0)
+            {
+                start = Math.Max(1, data.MyRank2 - LeaderBoardPage / 2);
+                stop = start + LeaderBoardPage - 1;
+            }
             for (int i = 0; i < ranked.Count; ++i)
             {
                 var account = ranked[i];
