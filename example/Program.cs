@@ -27,7 +27,7 @@ namespace Example
                 {
                     Run(args, Console.Out);
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     Console.WriteLine("error: " + e.Message);
                 }

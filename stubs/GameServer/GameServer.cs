@@ -10,7 +10,7 @@ using IxriVo.Packet;
 namespace GameServerStandIn
 {
     // An error code the client reads from the "dm.ern" header.
-    public class ServerError : Exception
+    public class ServerError : System.Exception
     {
         public readonly int Code;
 
@@ -82,7 +82,7 @@ namespace GameServerStandIn
                 {
                     ctx = mListener.GetContext();
                 }
-                catch (Exception)
+                catch (System.Exception)
                 {
                     return;     // stopped
                 }
@@ -90,7 +90,7 @@ namespace GameServerStandIn
                 {
                     Answer(ctx);
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     // the client went away
                     if (Log != null)
@@ -132,7 +132,7 @@ namespace GameServerStandIn
             {
                 error = e.Code;
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 // a body that does not decode, or a request the handler can't take
                 error = ErrGeneric;
