@@ -79,7 +79,7 @@ namespace Example
         }
 
         // The active objects under tm, one a line and indented by depth, with their label texts and, for
-        // objects with a collider, the screen position of its centre.
+        // objects with a collider, the screen position of its centre; "[button]" marks a button.
         static void Show(Transform tm, string indent, TextWriter output)
         {
             if (!tm.gameObject.activeInHierarchy)
@@ -89,14 +89,25 @@ namespace Example
             var labels = tm.GetComponents<UILabel>();
             if (labels.Length > 0 && !string.IsNullOrEmpty(labels[0].text))
                 line += " \"" + labels[0].text + "\"";
-            var boxes = tm.GetComponents<BoxCollider>();
-            if (boxes.Length > 0 && boxes[0].enabled)
+            var colliders = tm.GetComponents<Collider>();
+            if (colliders.Length > 0 && colliders[0].enabled)
             {
-                var box = boxes[0];
-                var camera = tm.root.name == "NGUI" ? GameObject.Find("NGUI/Camera").GetComponent<Camera>() : Camera.main;
-                var pos = camera.WorldToScreenPoint(tm.TransformPoint(box.center));
+                var box = colliders[0] as BoxCollider;
+                var world = tm.TransformPoint(box != null ? box.center : Vector3.zero);
+                Vector3 pos;
+                if (tm.root.name == "NGUI")
+                {
+                    // NGUI lays the screen out in units of a pixel around its root, the centre at 0.
+                    pos = tm.root.InverseTransformPoint(world) + new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+                }
+                else
+                {
+                    pos = Camera.main.WorldToScreenPoint(world);
+                }
                 line += string.Format(CultureInfo.InvariantCulture, " @ {0:0} {1:0}", pos.x, pos.y);
             }
+            if (tm.GetComponents<UnityEngine.UI.Button>().Length > 0 || tm.GetComponents<UIButton>().Length > 0)
+                line += " [button]";
             output.WriteLine(line);
             for (int i = 0; i < tm.childCount; ++i)
             {

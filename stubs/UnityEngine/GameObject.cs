@@ -82,7 +82,8 @@ namespace UnityEngine
         internal Component Placeholder(Type type)
         {
             bool canAdd = mPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform);
-            return canAdd ? AddComponent(type) : null;
+            // A collider that can't be added as such is a box, as on the game's widgets.
+            return canAdd ? AddComponent(type == typeof(Collider) ? typeof(BoxCollider) : type) : null;
         }
 
         public Component GetComponent(Type type)

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the game's server stand-in and the game (example/) together; the server stops when the game ends.
+set -euo pipefail
+cd "$(dirname "$0")"
+grep -q "game-server.example" /etc/hosts || echo "127.0.0.1 game-server.example" >> /etc/hosts
+dotnet build Game.sln >/dev/null
+dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "$@" >/dev/null &
+server=$!
+trap 'kill $server' EXIT
+sleep 1
+dotnet example/bin/Debug/net10.0/Example.dll
