@@ -62,6 +62,8 @@ namespace GameServerStandIn
         {
             mListener = new HttpListener();
             mListener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            // The game asks for its server by name; /etc/hosts points the name at this machine.
+            mListener.Prefixes.Add("http://game-server.example:" + port + "/");
             mListener.Start();
             mThread = new Thread(Serve) { IsBackground = true, Name = "GameServer" };
             mThread.Start();
