@@ -1,17 +1,35 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using GameServerStandIn;
 using UnityEngine;
 
 namespace Game.Tests
 {
-    // Starts the game as the start program does, on fresh local data, and drives it with the start program's
-    // commands; disposing it ends the game.
+    // Starts the game as the start program does, on fresh local data and, unless asked not to, with the
+    // server stand-in on its port in this process; drives it with the start program's commands. Disposing
+    // it ends the game and the server.
     public sealed class TestGame : IDisposable
     {
-        public readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        public readonly GameServer Server;
+        public string DataDir { get; private set; }
+        readonly List<string> mDataDirs = new List<string>();
 
-        public TestGame()
+        public TestGame(bool withServer = true)
         {
+            if (withServer)
+            {
+                Server = new GameServer();
+                Server.Start();
+            }
+            NewDevice();
+        }
+
+        // The game on another device: fresh local data, so the server makes a new account.
+        public void NewDevice()
+        {
+            DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+            mDataDirs.Add(DataDir);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
             Restart();
         }
@@ -34,7 +52,10 @@ namespace Game.Tests
         public void Dispose()
         {
             Host.Reset();
-            Directory.Delete(DataDir, true);
+            if (Server != null)
+                Server.Stop();
+            foreach (var dir in mDataDirs)
+                Directory.Delete(dir, true);
         }
     }
 }
