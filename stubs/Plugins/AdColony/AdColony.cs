@@ -1,4 +1,4 @@
-// Stand-in for the AdColony plugin: its zones are ready after Configure; showing plays a blank ad that finishes after its length in game time and grants the reward.
+// Stand-in for the AdColony plugin: its zones are ready after Configure; showing plays a blank ad that finishes after its length in game and real time and grants the reward.
 using System.Collections.Generic;
 using Plugins;
 using UnityEngine;
@@ -16,6 +16,20 @@ public class AdColony : MonoBehaviour
     public static string version = "stand-in";
 
     static HashSet<string> mZones = new HashSet<string>();
+    static float mNextAdLength = AdLength;
+
+    // For tests only: the next ad ends after that many seconds.
+    public static void EndNextAdAfterForTest(float seconds)
+    {
+        mNextAdLength = seconds;
+    }
+
+    // The app's process ended: its listeners go.
+    internal static void EndProcess()
+    {
+        OnVideoFinished = null;
+        OnV4VCResult = null;
+    }
 
     public static void Configure(string app_version, string app_id, params string[] zone_ids)
     {
@@ -36,7 +50,9 @@ public class AdColony : MonoBehaviour
     {
         if (!mZones.Contains(zone_id))
             return false;
-        StandInRunner.Later(AdLength, () =>
+        float length = mNextAdLength;
+        mNextAdLength = AdLength;
+        StandInRunner.PlayAd(length, () =>
         {
             if (OnVideoFinished != null)
                 OnVideoFinished(true);

@@ -1,6 +1,7 @@
 // Stand-in for the Google Play Games plugin's PlayGamesPlatform: signs in the one local player, keeps achievements, answers auth codes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GooglePlayGames.BasicApi;
 using Plugins;
 using UnityEngine;
@@ -14,7 +15,7 @@ namespace GooglePlayGames
         static bool mFailNextSignIn;
 
         PlayGamesLocalUser mLocalUser = new PlayGamesLocalUser();
-        List<PlayGamesAchievement> mAchievements = new List<PlayGamesAchievement>();
+        List<PlayGamesAchievement> mAchievements = StandInRunner.StoreAchievementIds.Select(x => new PlayGamesAchievement() { id = x }).ToList();
 
         public static PlayGamesPlatform Instance
         {

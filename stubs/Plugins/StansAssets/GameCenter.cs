@@ -1,6 +1,7 @@
 // Stand-in for Stan's Assets' Game Center (GameCenterManager, GK_Player, GK_AchievementTemplate): signs in the one local player and keeps achievements.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Plugins;
 using SA.Common.Models;
 using UnityEngine;
@@ -12,7 +13,7 @@ public class GameCenterManager : MonoBehaviour
 
     static bool mFailNextSignIn;
     static GK_Player mPlayer;
-    static List<GK_AchievementTemplate> mAchievements = new List<GK_AchievementTemplate>();
+    static List<GK_AchievementTemplate> mAchievements = StandInRunner.StoreAchievementIds.Select(x => new GK_AchievementTemplate() { Id = x }).ToList();
 
     public static bool IsPlayerAuthenticated { get { return mPlayer != null; } }
     public static GK_Player Player { get { return mPlayer; } }
@@ -22,6 +23,14 @@ public class GameCenterManager : MonoBehaviour
     public static void FailNextSignInForTest()
     {
         mFailNextSignIn = true;
+    }
+
+    // The app's process ended: the player is signed out and its listeners go.
+    internal static void EndProcess()
+    {
+        mPlayer = null;
+        OnAuthFinished = delegate { };
+        OnAchievementsLoaded = delegate { };
     }
 
     // Signs in the local player, as Game Center does when the app starts it.

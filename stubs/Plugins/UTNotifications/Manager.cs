@@ -20,6 +20,12 @@ namespace UTNotifications
 
         public event Action<string, string> OnSendRegistrationId;
 
+        // The app's process ended: its listeners go.
+        internal static void EndProcess()
+        {
+            mInstance = null;
+        }
+
         public void Initialize(bool willHandleReceivedNotifications)
         {
             StandInRunner.Later(0, () =>

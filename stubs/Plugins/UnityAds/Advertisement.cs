@@ -1,4 +1,4 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): ready after initialisation; showing plays a blank ad that finishes after its length in game time.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): ready after initialisation; showing plays a blank ad that finishes after its length in game and real time.
 using System;
 using Plugins;
 
@@ -27,12 +27,19 @@ namespace UnityEngine.Advertisements
         const float AdLength = 6f;
 
         static bool mInitialized;
+        static float mNextAdLength = AdLength;
 
         public static string version { get { return "stand-in"; } }
 
         public static void Initialize(string gameId, bool testMode)
         {
             mInitialized = true;
+        }
+
+        // For tests only: the next ad ends after that many seconds.
+        public static void EndNextAdAfterForTest(float seconds)
+        {
+            mNextAdLength = seconds;
         }
 
         public static bool IsReady(string placementId)
@@ -49,7 +56,9 @@ namespace UnityEngine.Advertisements
         {
             if (!mInitialized)
                 return;
-            StandInRunner.Later(AdLength, () =>
+            float length = mNextAdLength;
+            mNextAdLength = AdLength;
+            StandInRunner.PlayAd(length, () =>
             {
                 if (showOptions != null && showOptions.resultCallback != null)
                     showOptions.resultCallback(ShowResult.Finished);
