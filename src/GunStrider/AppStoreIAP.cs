@@ -122,7 +122,7 @@ namespace GunStrider
 				{
 					mRestoreItems.Add(d);
 				}
-				else
+				else if (mPurchaseCallback != null)
 				{
 					d.serverKey = mPurchaseServerKey;
 					mPurchaseCallback(d);

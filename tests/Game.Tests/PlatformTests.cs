@@ -218,6 +218,16 @@ namespace Game.Tests
                 Assert.Equal(PlatformId.Merge(PlatformType.AppStore, "1"), user.Id);
                 Assert.Equal(new[] { user.Id }, Gun.Account.PlatformIds);
                 Assert.Equal(user.Name, Gun.Account.UserInfo.Name);
+
+                // Its achievements and its store: the fan page's step reported, a purchase unpaid.
+                OpenSettings(game);
+                game.Do("tap " + Setting + "FanPage/Background");
+                game.Do("wait 1");
+                Assert.Equal(100f, GameCenterManager.Achievements.Find(x => x.Id == "achievement_fan_page").Progress);
+                var bought = new IAPPurchaseResult();
+                Gun.Platform.InAppPurchase.Purchase("gold_1", "key", x => bought = x);
+                game.Do("wait 1");
+                Assert.Null(bought);
             }
         }
     }
