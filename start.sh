@@ -4,6 +4,9 @@ set -euo pipefail
 cd "$(dirname "$0")"
 grep -q "game-server.example" /etc/hosts || echo "127.0.0.1 game-server.example" >> /etc/hosts
 dotnet build Game.sln >/dev/null
+# One server on the game's port at a time (the tests take the same lock).
+exec 9>/tmp/game-server-5679.lock
+flock 9
 dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "$@" >/dev/null &
 server=$!
 trap 'kill $server' EXIT

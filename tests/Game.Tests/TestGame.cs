@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using GameServerStandIn;
 using UnityEngine;
 
@@ -14,6 +15,7 @@ namespace Game.Tests
         public readonly GameServer Server;
         public string DataDir { get; private set; }
         readonly List<string> mDataDirs = new List<string>();
+        readonly FileStream mPortLock = LockPort();
 
         public TestGame(bool withServer = true)
         {
@@ -41,6 +43,24 @@ namespace Game.Tests
             Example.Program.Start();
         }
 
+        // The game always asks the same port: a lock file keeps test runs of other checkouts and start.sh
+        // from meeting there.
+        static FileStream LockPort()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "game-server-5679.lock");
+            while (true)
+            {
+                try
+                {
+                    return new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
         // What a command of the start program prints.
         public string Do(string command)
         {
@@ -56,6 +76,7 @@ namespace Game.Tests
                 Server.Stop();
             foreach (var dir in mDataDirs)
                 Directory.Delete(dir, true);
+            mPortLock.Dispose();
         }
     }
 }
