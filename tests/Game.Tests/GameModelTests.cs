@@ -67,5 +67,66 @@ namespace Game.Tests
             Assert.Equal("ffred", UserNameValidator.Validate("[ff]red!", out invalid));
             Assert.True(invalid);
         }
+
+        [Fact]
+        public void PlayerStatSumsGunShapeExtraAndAdvances()
+        {
+            Gun.GameData = new GunGameData
+            {
+                GunData = new Dictionary<string, GunGameData.GunDataT>
+                {
+                    { "Default_1", new GunGameData.GunDataT { id = "Default_1", addAtk = 10 } },
+                    { "Rifle_1", new GunGameData.GunDataT { id = "Rifle_1", addAtk = 20 } },
+                    { "Rifle_2", new GunGameData.GunDataT { id = "Rifle_2", addAtk = 30, addSkillAtk = 5 } },
+                },
+                PlayerAdvanceData = new Dictionary<string, GunGameData.PlayerAdvanceDataT>
+                {
+                    { "Heart_1", new GunGameData.PlayerAdvanceDataT { id = "Heart_1", addHeart = 1 } },
+                    { "Heart_2", new GunGameData.PlayerAdvanceDataT { id = "Heart_2", addHeart = 2 } },
+                },
+                PlayerData = new Dictionary<string, GunGameData.ShapeDataT>
+                {
+                    { "PC_Male", new GunGameData.ShapeDataT { id = "PC_Male", addExemption = 1 } },
+                },
+            };
+            var account = new GunAccount();
+            account.Guns["Default"] = 1;
+            account.Guns["Rifle"] = 2;
+            account.Advances["Heart"] = 2;
+            account.Shapes.Add("PC_Male");
+
+            var equipment = EquipmentData.FromInventory(account, "Rifle", null);
+            var stat = PlayerStat.FromAccount(account, equipment.GunData, equipment.ShapeData, null, false);
+            Assert.Equal(new[] { 30, 5, 2, 1 }, new[] { stat.atk, stat.skillAtk, stat.heart, stat.exemption });
+            var withoutAdvance = PlayerStat.FromAccount(account, equipment.GunData, equipment.ShapeData,
+                new GunGameData.StatValues { addGoldBonus = 10 }, true);
+            Assert.Equal(new[] { 30, 0, 10 }, new[] { withoutAdvance.atk, withoutAdvance.heart, withoutAdvance.goldBonus });
+            Assert.Equal(2, (int)new PlayerStatXor(stat).heart);
+
+            // A gun not owned falls back to the default one.
+            Assert.Equal("Default_1", EquipmentData.FromInventory(account, "Shotgun", "PC_Male").GunData.id);
+            Assert.Null(account.GetInvenGunData("Shotgun"));
+        }
+
+        [Fact]
+        public void LocalBitFlagsKeepTheGuidesInBits32To59()
+        {
+            Gun.LocalData = new GunLocalData();
+            LocalBitFlags.NoSound.Set();
+            foreach (LocalBitFlags flag in System.Enum.GetValues(typeof(LocalBitFlags)))
+            {
+                if (flag.ToString().StartsWith("Guide_"))
+                    flag.Set();
+            }
+            Assert.True(LocalBitFlags.Guide_SkillShot.IsOn());
+            Assert.True(LocalBitFlags.NoBgm.IsOff());
+            // The developer commands reset and complete the tutorial with these masks.
+            Assert.Equal(1UL << (int)LocalBitFlags.NoSound, Gun.LocalData.BitFlags & ~0x0FFFFFFF00000000UL);
+            Gun.LocalData.BitFlags &= 0xFFFFFFFFUL;
+            Assert.True(LocalBitFlags.Guide_SkillShot.IsOff());
+            Assert.True(LocalBitFlags.NoSound.Get());
+            LocalBitFlags.NoSound.Set(false);
+            Assert.Equal(0UL, Gun.LocalData.BitFlags);
+        }
     }
 }
