@@ -11,14 +11,6 @@ namespace IxriVo.Packet
         public static byte[] InitialCipherKey { get { return mInitialCipherKey; } }
     }
 
-    // Error codes the client makes itself when a response carries no "dm.ern" header.
-    public enum ResponseError
-    {
-        ERR_UNKNOWN = -1000,
-        ERR_NOCONNECT_INTERNET = -999,
-        ERR_DATASERVER_CONNCETFAIL = -998,
-    }
-
     // The device a login comes from, for the server's log.
     [ProtoBuf.ProtoContract]
     public class DeviceLogInfo
