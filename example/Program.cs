@@ -38,7 +38,14 @@ namespace Example
         // its Awake runs Gun.Init with the others in place.
         public static void Start()
         {
+            // The stage's view: the camera behind the player's front (the player faces -z), looking at it.
+            Camera.main.transform.position = new Vector3(0f, 3.5f, -16f);
+            Camera.main.transform.LookAt(new Vector3(0f, 1f, 0f));
             Camera.main.gameObject.AddComponent<CameraFovUtil>();
+            // NGUI's camera: orthographic, a unit a pixel around the root (which keeps scale 1 here).
+            var uiCamera = GameObject.Find("NGUI/Camera").GetComponent<Camera>();
+            uiCamera.orthographic = true;
+            uiCamera.orthographicSize = Screen.height / 2f;
             GameObject.Find("NGUI/DevPanel").AddComponent<GunDevPanel>();
             var game = GameObject.Find("Game");
             game.AddComponent<GunAssets>();

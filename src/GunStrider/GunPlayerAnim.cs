@@ -72,7 +72,8 @@ namespace GunStrider
         string Play( string animName, bool queue = false )
         {
             object stateObject;
-            if( mClipStates.TryGetValue( animName, out stateObject ) )
+            // A clip the enumeration did not list is looked up by name (null when the Animation lacks it).
+            if( mClipStates.TryGetValue( animName, out stateObject ) || ( stateObject = mAnim[animName] ) != null )
             {
                 var prevAnimState = mAnimState;
                 if( stateObject is List<AnimationState> )
@@ -613,7 +614,7 @@ namespace GunStrider
             {
                 mMuzzleDir = new Dictionary<string, int>();
 
-                var records = text.Split( '\n' );
+                var records = ( text ?? "" ).Split( '\n' );
                 foreach( var rec in records )
                 {
                     var tokens = rec.Split( new char[] { ',', ':', ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries );

@@ -74,6 +74,7 @@ namespace UnityEngine
             }
             var c = (Component)Activator.CreateInstance(type, true);
             PlayerLoop.FillSerializedFields(c, c.GetType(), 0);
+            if (mPlaceholder) { PlayerLoop.FillPlaceholderReferences(c, this); }
             Attach(c);
             if (c is Behaviour b && activeInHierarchy) { PlayerLoop.Enable(b, true); }
             return c;

@@ -232,6 +232,28 @@ namespace UnityEngine
             }
         }
 
+        // A component of a placeholder prefab gets what the prefab would have assigned: a blank asset, or for a
+        // Transform or GameObject field a placeholder child named after the field.
+        internal static void FillPlaceholderReferences(Component c, GameObject go)
+        {
+            foreach (var f in SerializedFields(c.GetType(), false))
+            {
+                var t = f.FieldType;
+                if (f.GetValue(c) != null || !typeof(Object).IsAssignableFrom(t) || t.IsAbstract) { continue; }
+                if (t == typeof(Transform) || t == typeof(GameObject))
+                {
+                    var child = go.transform.Find(f.Name);
+                    f.SetValue(c, t == typeof(Transform) ? (object)child : child.gameObject);
+                }
+                else if (!typeof(Component).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    var asset = (Object)Activator.CreateInstance(t);
+                    asset.name = f.Name;
+                    f.SetValue(c, asset);
+                }
+            }
+        }
+
         static object New(Type t)
         {
             return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
