@@ -176,7 +176,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ThePreStageAdOfferPassesItsIdOnlyForAWholeAd()
+        public void ThePreStageAdOfferPassesItsIdWhenWatchedAndNoneWhenCancelled()
         {
             using (var game = new TestGame())
             {
@@ -186,22 +186,51 @@ namespace Game.Tests
                 game.Do("wait 8");
                 Assert.Equal("Atk", Gun.Stage.StartInfo.VideoAdsId);
 
-                // An ad that ends under 5 s gives nothing; so does cancelling.
-                game.Restart();
-                OfferStage(game);
-                UnityEngine.Advertisements.Advertisement.EndNextAdAfterForTest(3);
-                AdColony.EndNextAdAfterForTest(3);
-                game.Do("tap NGUI/Layers/PopUp(Clone)/Ad_Video/Ad_Video_Button/Button");
-                game.Do("wait 8");
-                Assert.NotNull(Gun.Stage);
-                Assert.Null(Gun.Stage.StartInfo.VideoAdsId);
-
+                // Cancelling starts the stage without it.
                 game.Restart();
                 OfferStage(game);
                 game.Do("tap NGUI/Layers/PopUp(Clone)/Ad_Video/Cancel/Button");
                 game.Do("wait 3");
                 Assert.NotNull(Gun.Stage);
                 Assert.Null(Gun.Stage.StartInfo.VideoAdsId);
+            }
+        }
+
+        [Fact]
+        public void TheResultsAdAddsItsGoldAndATooShortAdNone()
+        {
+            using (var game = new TestGame())
+            {
+                game.Do("wait 5");
+                // Story stage 1 cleared without guides, hearts kept (the developer panel's invincibility).
+                for (var f = LocalBitFlags.Guide_EnemyAppear; f <= LocalBitFlags.Guide_EnemyKill; ++f)
+                    f.Set();
+                var invincible = typeof(Gun).Assembly.GetType("GunStrider.GunDevCommand").GetProperty("Invincible");
+                invincible.SetValue(null, true);
+                try
+                {
+                    game.Do("tap NGUI/Layers/MainUI(Clone)/Button/StoryMode");
+                    game.Do("wait 2");
+                    game.Do("tap NGUI/Layers/StoryMode(Clone)/StageList/Stage_Easy/Stage_Button_01/Background");
+                    game.Do("wait 50");
+                }
+                finally
+                {
+                    invincible.SetValue(null, false);
+                }
+                const string Button = "NGUI/Layers/StageClear(Clone)/StageClear/Reward/Reward/Ad_Video_Button/Button";
+                int gold = Gun.Account.Gold;
+
+                UnityEngine.Advertisements.Advertisement.EndNextAdAfterForTest(3);
+                AdColony.EndNextAdAfterForTest(3);
+                game.Do("tap " + Button);
+                game.Do("wait 8");
+                Assert.Equal(gold, Gun.Account.Gold);
+
+                game.Do("tap " + Button);
+                game.Do("wait 10");
+                Assert.True(Gun.Account.Gold > gold);
+                Assert.Contains("AdsGold_Label \"+ " + (Gun.Account.Gold - gold), game.Do("show NGUI/Layers/StageClear(Clone)"));
             }
         }
 
