@@ -197,7 +197,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheResultsAdAddsItsGoldAndATooShortAdNone()
+        public void TheResultsAdAddsItsGoldATooShortAdNoneAndShareSetsItsFlag()
         {
             using (var game = new TestGame())
             {
@@ -231,6 +231,11 @@ namespace Game.Tests
                 game.Do("wait 10");
                 Assert.True(Gun.Account.Gold > gold);
                 Assert.Contains("AdsGold_Label \"+ " + (Gun.Account.Gold - gold), game.Do("show NGUI/Layers/StageClear(Clone)"));
+
+                // Share goes through the Facebook stand-in and sends its achievement flag.
+                game.Do("tap NGUI/Layers/StageClear(Clone)/Button/Share/Background_button");
+                game.Do("wait 1");
+                Assert.True(Gun.Account.AchieveMeasure.HaveFlag(AchievementCondition.FBShare));
             }
         }
 
