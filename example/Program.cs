@@ -1,6 +1,6 @@
 // The host's part: puts the scene's own scripts on scene objects, as loading the scene would, runs frames, and
 // reads commands from standard input, one a line (the game is paused between them):
-//   wait SECONDS | tap PATH | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 | key escape | show [PATH] | quit
+//   wait SECONDS | tap PATH | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 [PATH] | key escape | type PATH TEXT | show [PATH] | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -53,16 +53,22 @@ namespace Example
                     Host.RunSeconds(Number(args[1]));
                     break;
                 case "tap":
-                    Host.Click(GameObject.Find(args[1]));
+                    Host.Click(Find(args[1]));
                     break;
                 case "touch":
                     Host.Touch(new Vector2(Number(args[1]), Number(args[2])), args.Length > 3 ? Number(args[3]) : 0f);
                     break;
                 case "drag":
-                    Host.Drag(new Vector2(Number(args[1]), Number(args[2])), new Vector2(Number(args[3]), Number(args[4])));
+                    // With a path, NGUI's drag messages go to that object too (a collider under the touch).
+                    Host.Drag(new Vector2(Number(args[1]), Number(args[2])), new Vector2(Number(args[3]), Number(args[4])), 0.25f,
+                        args.Length > 5 ? Find(args[5]) : null);
                     break;
                 case "key":
                     Host.PressKey(args[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), args[1], true));
+                    break;
+                case "type":
+                    // Text typed into the input field at the path (NGUI's UIInput), replacing what it held.
+                    Find(args[1]).GetComponent<UIInput>().value = string.Join(" ", args, 2, args.Length - 2);
                     break;
                 case "show":
                     Show(GameObject.Find(args.Length > 1 ? args[1] : "NGUI").transform, "", output);
@@ -71,6 +77,26 @@ namespace Example
                     output.WriteLine("unknown command: " + args[0]);
                     break;
             }
+        }
+
+        // The object at a scene path; one part "NAME#N" may pick the Nth active child of that name (list items share one).
+        static GameObject Find(string path)
+        {
+            int mark = path.IndexOf('#');
+            if (mark < 0)
+                return GameObject.Find(path);
+            int start = path.LastIndexOf('/', mark), end = path.IndexOf('/', mark);
+            string name = path.Substring(start + 1, mark - start - 1);
+            int n = int.Parse(end < 0 ? path.Substring(mark + 1) : path.Substring(mark + 1, end - mark - 1));
+            var parent = GameObject.Find(path.Substring(0, start)).transform;
+            GameObject item = null;
+            for (int i = 0; i < parent.childCount && n > 0; ++i)
+            {
+                var child = parent.GetChild(i).gameObject;
+                if (child.name == name && child.activeSelf && --n == 0)
+                    item = child;
+            }
+            return end < 0 ? item : item.transform.Find(path.Substring(end + 1)).gameObject;
         }
 
         static float Number(string text)

@@ -102,7 +102,8 @@ namespace GunStrider
 			mPushToggle = new Toggle(
 				gameObject,
 				"Setting/Push",
-				LocalBitFlags.NoPush.IsOff());
+				LocalBitFlags.NoPush.IsOff(),
+				OnPushToggle);
 			ButtonAction("Setting/Language/Background", delegate() {
 				OnLanguageButton();
 			});
@@ -208,6 +209,11 @@ namespace GunStrider
 			Gun.MainUI.SetBgm(mBgmToggle.Value);
 		}
 
+		void OnPushToggle()
+		{
+			LocalBitFlags.NoPush.Set(!mPushToggle.Value);
+		}
+
 		void SaveChanges()
 		{
 			Gun.LocalData.Save();
@@ -263,8 +269,8 @@ namespace GunStrider
 		void OnChangeNameButton()
 		{
 			var newName = UserNameValidator.Validate(mNameInput.value).Trim();
-			// An unchanged name sends no request, but the click sound still plays.
-			if (newName != Gun.Account.UserInfo.Name)
+			// An unchanged or empty name sends no request, but the click sound still plays.
+			if (newName.Length > 0 && newName != Gun.Account.UserInfo.Name)
 			{
 				if (CheckFobbidenWords(newName))
 				{
