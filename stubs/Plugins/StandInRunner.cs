@@ -1,6 +1,7 @@
 // Not part of any SDK: the hidden object on which the SDK stand-ins call back later, in game time.
 using System;
 using System.Collections;
+using System.Threading;
 using UnityEngine;
 
 namespace Plugins
@@ -15,6 +16,20 @@ namespace Plugins
             if (mInstance == null)
                 mInstance = new GameObject("SdkStandIns").AddComponent<StandInRunner>();
             mInstance.StartCoroutine(Run(seconds, action));
+        }
+
+        // A blank ad of that length: it ends after that much game time and at least that much real time, as the
+        // game times a view with the clock.
+        public static void PlayAd(float seconds, Action finished)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            Later(seconds, () =>
+            {
+                TimeSpan rest = end - DateTime.Now;
+                if (rest > TimeSpan.Zero)
+                    Thread.Sleep(rest);
+                finished();
+            });
         }
 
         static IEnumerator Run(float seconds, Action action)

@@ -1,4 +1,4 @@
-// Stand-in for the AdColony plugin: its zones are ready after Configure; showing plays a blank ad that finishes after its length in game time and grants the reward.
+// Stand-in for the AdColony plugin: its zones are ready after Configure; showing plays a blank ad that finishes after its length in game and real time and grants the reward.
 using System.Collections.Generic;
 using Plugins;
 using UnityEngine;
@@ -36,7 +36,7 @@ public class AdColony : MonoBehaviour
     {
         if (!mZones.Contains(zone_id))
             return false;
-        StandInRunner.Later(AdLength, () =>
+        StandInRunner.PlayAd(AdLength, () =>
         {
             if (OnVideoFinished != null)
                 OnVideoFinished(true);

@@ -27,6 +27,15 @@ public class AndroidInAppPurchaseManager : Singleton<AndroidInAppPurchaseManager
         mNextPurchasePaid = true;
     }
 
+    // Host.Reset destroys this object: the app's process ends, and with it the listeners it registered.
+    void OnDestroy()
+    {
+        ActionBillingSetupFinished = delegate { };
+        ActionRetrieveProducsFinished = delegate { };
+        ActionProductPurchased = delegate { };
+        ActionProductConsumed = delegate { };
+    }
+
     public void AddProduct(string SKU)
     {
         if (!mSKUs.Contains(SKU))

@@ -1,4 +1,4 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): ready after initialisation; showing plays a blank ad that finishes after its length in game time.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): ready after initialisation; showing plays a blank ad that finishes after its length in game and real time.
 using System;
 using Plugins;
 
@@ -49,7 +49,7 @@ namespace UnityEngine.Advertisements
         {
             if (!mInitialized)
                 return;
-            StandInRunner.Later(AdLength, () =>
+            StandInRunner.PlayAd(AdLength, () =>
             {
                 if (showOptions != null && showOptions.resultCallback != null)
                     showOptions.resultCallback(ShowResult.Finished);
