@@ -1,6 +1,6 @@
 // The host's part: puts the scene's own scripts on scene objects, as loading the scene would, runs frames, and
 // reads commands from standard input, one a line (the game is paused between them):
-//   wait SECONDS | tap PATH | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 | key escape | show [PATH] | quit
+//   wait SECONDS | tap PATH[#N] | type PATH TEXT | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 | key escape | show [PATH] | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -53,7 +53,14 @@ namespace Example
                     Host.RunSeconds(Number(args[1]));
                     break;
                 case "tap":
-                    Host.Click(GameObject.Find(args[1]));
+                    Host.Click(Find(args[1]));
+                    break;
+                case "type":
+                    // Text typed into the input field at PATH, then Return.
+                    var input = GameObject.Find(args[1]).GetComponent<UIInput>();
+                    input.value = string.Join(" ", args, 2, args.Length - 2);
+                    input.Submit();
+                    Host.Step();
                     break;
                 case "touch":
                     Host.Touch(new Vector2(Number(args[1]), Number(args[2])), args.Length > 3 ? Number(args[3]) : 0f);
@@ -71,6 +78,24 @@ namespace Example
                     output.WriteLine("unknown command: " + args[0]);
                     break;
             }
+        }
+
+        // PATH#N: the N-th (from 1) of the children that share the path's last name.
+        static GameObject Find(string path)
+        {
+            int mark = path.LastIndexOf('#');
+            if (mark < 0)
+                return GameObject.Find(path);
+            int slash = path.LastIndexOf('/', mark);
+            var parent = GameObject.Find(path.Substring(0, slash)).transform;
+            string name = path.Substring(slash + 1, mark - slash - 1);
+            int n = int.Parse(path.Substring(mark + 1));
+            for (int i = 0; i < parent.childCount; ++i)
+            {
+                if (parent.GetChild(i).name == name && --n == 0)
+                    return parent.GetChild(i).gameObject;
+            }
+            throw new ArgumentException("no such object: " + path);
         }
 
         static float Number(string text)

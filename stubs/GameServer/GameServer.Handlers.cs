@@ -99,6 +99,7 @@ namespace GameServerStandIn
                 Account = account,
                 Datasheet = req.DatasheetHash2 == mData.Sheet.Hash2 ? null : mData.Sheet,
                 ServerNow = LDateTime.LocalNow,
+                Token = mDevAccounts.Contains(account.Id) ? DevResultOk : 0,
             };
             // Only the ranking difficulties have boards.
             if (StageId.IsRanking(req.LastRankingStageId) && StageId.GetDifficulty(req.LastRankingStageId) != StageDifficulty.Easy)
@@ -424,10 +425,13 @@ namespace GameServerStandIn
             var account = s.Account;
             if (req.Command == "AuthDev")
             {
-                s.Dev = DevCode != null && req.IntArg == DevCode.Value;
-                return new S_Dev { Result = s.Dev ? DevResultOk : 0 };
+                if (DevCode != null && req.IntArg == DevCode.Value)
+                    mDevAccounts.Add(account.Id);
+                else
+                    mDevAccounts.Remove(account.Id);
+                return new S_Dev { Result = mDevAccounts.Contains(account.Id) ? DevResultOk : 0 };
             }
-            if (s.Dev == false)
+            if (mDevAccounts.Contains(account.Id) == false)
                 throw new ServerError(ErrGeneric);
 
             switch (req.Command)
@@ -450,7 +454,7 @@ namespace GameServerStandIn
                     UpdateAchievements(account, 0);
                     break;
                 case "RevokeDev":
-                    s.Dev = false;
+                    mDevAccounts.Remove(account.Id);
                     break;
                 case "GetAllBg":
                     account.Backgrounds = Data.BackgroundList.Select(x => x.asset).ToList();
@@ -470,7 +474,7 @@ namespace GameServerStandIn
                 default:
                     throw new ServerError(ErrGeneric);
             }
-            return new S_Dev { Result = s.Dev ? DevResultOk : 0, Account = account };
+            return new S_Dev { Result = mDevAccounts.Contains(account.Id) ? DevResultOk : 0, Account = account };
         }
     }
 }

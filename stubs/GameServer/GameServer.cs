@@ -35,11 +35,12 @@ namespace GameServerStandIn
         {
             public string Id;
             public GunAccount Account;
-            public bool Dev;
         }
 
         // The "Dev" "AuthDev" code that opens the developer panel; null accepts none.
         public int? DevCode;
+        // Ids of the accounts a developer code let in, until "RevokeDev"; their login answers carry the token.
+        readonly HashSet<string> mDevAccounts = new HashSet<string>();
         // Receives one line per request when set.
         public TextWriter Log;
 
