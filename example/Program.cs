@@ -40,6 +40,9 @@ namespace Example
         {
             Camera.main.gameObject.AddComponent<CameraFovUtil>();
             GameObject.Find("NGUI/DevPanel").AddComponent<GunDevPanel>();
+            // The scene keeps the developer command grid and the log label hidden until asked for.
+            GameObject.Find("NGUI/DevPanel/Commands").SetActive(false);
+            GameObject.Find("NGUI/TopMostLayer/Log").SetActive(false);
             var game = GameObject.Find("Game");
             game.AddComponent<GunAssets>();
             game.AddComponent<GunContext>();

@@ -40,6 +40,7 @@ namespace Game.Tests
                 game.Restart();
                 EnterCode(game, 4321);
                 Assert.True(GunDevPanel.Inst.IsActive);
+                game.Do("tap " + Panel + "/Button");
                 Assert.Contains("Label \"대박 골드\"", game.Do("show " + Panel + "/Commands"));
             }
         }
@@ -52,6 +53,7 @@ namespace Game.Tests
                 game.Server.DevCode = 4321;
                 EnterCode(game, 4321);
                 int gold = Gun.Account.Gold;
+                game.Do("tap " + Panel + "/Button");
                 // the third command, "대박 골드" (AddGold)
                 game.Do("tap " + Panel + "/Commands/Panel/Child0(Clone)#3");
                 game.Do("wait 1");
@@ -66,6 +68,7 @@ namespace Game.Tests
             {
                 game.Server.DevCode = 4321;
                 EnterCode(game, 4321);
+                game.Do("tap " + Panel + "/Button");
                 // the first toggle, "무적" (Invincible), after the 18 commands
                 game.Do("tap " + Panel + "/Commands/Panel/Child0(Clone)#19");
                 var invincible = DevCommand.GetProperty("Invincible", BindingFlags.Static | BindingFlags.Public);
