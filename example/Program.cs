@@ -1,6 +1,6 @@
 // The host's part: puts the scene's own scripts on scene objects, as loading the scene would, runs frames, and
 // reads commands from standard input, one a line (the game is paused between them):
-//   wait SECONDS | tap PATH | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 [PATH] | key escape | type PATH TEXT | show [PATH] | quit
+//   wait SECONDS | tap PATH[#N][/PATH] | type PATH TEXT | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 [PATH] | key escape | show [PATH] | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -55,6 +55,13 @@ namespace Example
                 case "tap":
                     Host.Click(Find(args[1]));
                     break;
+                case "type":
+                    // Text typed into the input field at PATH, then Return.
+                    var input = GameObject.Find(args[1]).GetComponent<UIInput>();
+                    input.value = string.Join(" ", args, 2, args.Length - 2);
+                    input.Submit();
+                    Host.Step();
+                    break;
                 case "touch":
                     Host.Touch(new Vector2(Number(args[1]), Number(args[2])), args.Length > 3 ? Number(args[3]) : 0f);
                     break;
@@ -66,10 +73,6 @@ namespace Example
                 case "key":
                     Host.PressKey(args[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), args[1], true));
                     break;
-                case "type":
-                    // Text typed into the input field at the path (NGUI's UIInput), replacing what it held.
-                    Find(args[1]).GetComponent<UIInput>().value = string.Join(" ", args, 2, args.Length - 2);
-                    break;
                 case "show":
                     Show(GameObject.Find(args.Length > 1 ? args[1] : "NGUI").transform, "", output);
                     break;
@@ -79,24 +82,22 @@ namespace Example
             }
         }
 
-        // The object at a scene path; one part "NAME#N" may pick the Nth active child of that name (list items share one).
+        // PATH#N: the N-th (from 1) of the children that share the path's last name; a path may go on below it.
         static GameObject Find(string path)
         {
-            int mark = path.IndexOf('#');
+            int mark = path.LastIndexOf('#');
             if (mark < 0)
                 return GameObject.Find(path);
-            int start = path.LastIndexOf('/', mark), end = path.IndexOf('/', mark);
-            string name = path.Substring(start + 1, mark - start - 1);
+            int slash = path.LastIndexOf('/', mark), end = path.IndexOf('/', mark);
+            var parent = GameObject.Find(path.Substring(0, slash)).transform;
+            string name = path.Substring(slash + 1, mark - slash - 1);
             int n = int.Parse(end < 0 ? path.Substring(mark + 1) : path.Substring(mark + 1, end - mark - 1));
-            var parent = GameObject.Find(path.Substring(0, start)).transform;
-            GameObject item = null;
-            for (int i = 0; i < parent.childCount && n > 0; ++i)
+            for (int i = 0; i < parent.childCount; ++i)
             {
-                var child = parent.GetChild(i).gameObject;
-                if (child.name == name && child.activeSelf && --n == 0)
-                    item = child;
+                if (parent.GetChild(i).name == name && --n == 0)
+                    return end < 0 ? parent.GetChild(i).gameObject : parent.GetChild(i).Find(path.Substring(end + 1)).gameObject;
             }
-            return end < 0 ? item : item.transform.Find(path.Substring(end + 1)).gameObject;
+            throw new ArgumentException("no such object: " + path);
         }
 
         static float Number(string text)

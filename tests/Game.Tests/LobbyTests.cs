@@ -79,10 +79,10 @@ namespace Game.Tests
                 Assert.DoesNotContain("Rename", game.Server.Log.ToString().Split("Login").Last());
                 game.Do("tap " + Setting + "/Modal");
                 Rename(game, "ace");
-Assert.Contains("That name is already taken.", game.Do("show " + PopUp + "/Message"));
+                Assert.Contains("That name is already taken.", game.Do("show " + PopUp + "/Message"));
                 Tap(game, PopUp + "/Texture");
                 game.Do("type " + Setting + "/Change_Name/Text_Box/Text_Label B<e>e");
-                Tap(game, Setting + "/Change_Name/Button");
+                game.Do("wait 1");
                 Assert.Equal("Bee", Gun.Account.UserInfo.Name);
 
                 Tap(game, Main + "/Button/System/Setting");
@@ -90,12 +90,12 @@ Assert.Contains("That name is already taken.", game.Do("show " + PopUp + "/Messa
             }
         }
 
-        // A rename from the lobby's name plate.
+        // A rename from the lobby's name plate: the name typed, then Return.
         static void Rename(TestGame game, string name)
         {
             Tap(game, Main + "/Character_Model/Background_ID");
             game.Do("type " + Setting + "/Change_Name/Text_Box/Text_Label " + name);
-            Tap(game, Setting + "/Change_Name/Button");
+            game.Do("wait 1");
         }
 
         [Fact]
