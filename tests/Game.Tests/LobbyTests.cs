@@ -87,6 +87,7 @@ namespace Game.Tests
 
                 Tap(game, Main + "/Button/System/Setting");
                 Assert.False(GameObject.Find(Setting + "/Setting/Change_Name/Background").GetComponent<UIButton>().isEnabled);
+                GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
             }
         }
 
