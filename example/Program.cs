@@ -1,6 +1,6 @@
 // The host's part: puts the scene's own scripts on scene objects, as loading the scene would, runs frames, and
 // reads commands from standard input, one a line (the game is paused between them):
-//   wait SECONDS | tap PATH[#N] | type PATH TEXT | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 | key escape | show [PATH] | quit
+//   wait SECONDS | tap PATH[#N][/PATH] | type PATH TEXT | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 [PATH] | key escape | show [PATH] | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -69,7 +69,9 @@ namespace Example
                     Host.Touch(new Vector2(Number(args[1]), Number(args[2])), args.Length > 3 ? Number(args[3]) : 0f);
                     break;
                 case "drag":
-                    Host.Drag(new Vector2(Number(args[1]), Number(args[2])), new Vector2(Number(args[3]), Number(args[4])));
+                    // With a path, NGUI's drag messages go to that object too (a collider under the touch).
+                    Host.Drag(new Vector2(Number(args[1]), Number(args[2])), new Vector2(Number(args[3]), Number(args[4])), 0.25f,
+                        args.Length > 5 ? Find(args[5]) : null);
                     break;
                 case "key":
                     Host.PressKey(args[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), args[1], true));
@@ -83,20 +85,20 @@ namespace Example
             }
         }
 
-        // PATH#N: the N-th (from 1) of the children that share the path's last name.
+        // PATH#N: the N-th (from 1) of the children that share the path's last name; a path may go on below it.
         static GameObject Find(string path)
         {
             int mark = path.LastIndexOf('#');
             if (mark < 0)
                 return GameObject.Find(path);
-            int slash = path.LastIndexOf('/', mark);
+            int slash = path.LastIndexOf('/', mark), end = path.IndexOf('/', mark);
             var parent = GameObject.Find(path.Substring(0, slash)).transform;
             string name = path.Substring(slash + 1, mark - slash - 1);
-            int n = int.Parse(path.Substring(mark + 1));
+            int n = int.Parse(end < 0 ? path.Substring(mark + 1) : path.Substring(mark + 1, end - mark - 1));
             for (int i = 0; i < parent.childCount; ++i)
             {
                 if (parent.GetChild(i).name == name && --n == 0)
-                    return parent.GetChild(i).gameObject;
+                    return end < 0 ? parent.GetChild(i).gameObject : parent.GetChild(i).Find(path.Substring(end + 1)).gameObject;
             }
             throw new ArgumentException("no such object: " + path);
         }
