@@ -153,7 +153,7 @@ namespace GunStrider
 
 			mDead = false;
 
-			mAnim = new GunPlayerAnim(this, GunMuzzleData == null ? null : GunMuzzleData.text);
+			mAnim = new GunPlayerAnim(this, GunMuzzleData == null ? "" : GunMuzzleData.text);
 			mGun = new GunPlayerGun(this);
 			mMaterial = new GunPlayerMaterial(this);
 
@@ -182,7 +182,7 @@ namespace GunStrider
 
 			mAnim = new GunPlayerAnim(
 					this,
-					GunMuzzleData == null ? null : GunMuzzleData.text);
+					GunMuzzleData == null ? "" : GunMuzzleData.text);
 			mAnim.SetTrailEnable(false);
 			mAnim.Idle();
 			mGun = new GunPlayerGun(this);

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.GameObject: activity, layer, components, messages and Find; on a placeholder object
-// (made by Find or Resources.Load, or a copy or child of one) GetComponent<T> adds a blank T when there is none.
+// (made by Find or Resources.Load, or a copy or child of one) GetComponent<T> adds a blank T when there is none
+// (GetComponentInChildren<T> on a new child named after T).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -111,7 +112,9 @@ namespace UnityEngine
             if (found.Count == 0 && mPlaceholder)
             {
                 found = Collect<T>(false, false, true);
-                if (found.Count == 0) { return (T)(object)Placeholder(typeof(T)); }
+                // A blank part of a placeholder sits on a child of its own, as a prefab's parts do, so that
+                // turning the part off leaves the object on.
+                if (found.Count == 0) { return (T)(object)CreatePlaceholder(typeof(T).Name, mTransform).Placeholder(typeof(T)); }
             }
             return found.Count > 0 ? found[0] : default(T);
         }
