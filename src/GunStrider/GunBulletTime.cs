@@ -132,13 +132,15 @@ namespace GunStrider
                     AddBulletAction(new SpawnBulletAction { EnemyData = enemy.Data, Index = i, Pos = enemy.Position });
             }
 
+            // The guide is told first: ending its freeze sets the NPCs' time rate back to 1.
+            Gun.UserGuide.OnSkillShotOrBulletTime();
             mStage.OnBulletStart();
+            mStage.Player.Anim.BulletTime();
             mStage.Spawner.SetTimeRate(BulletNpcTimeRate);
             mStage.Stat.SetBulletTimeFreeze(true);
             mStage.Background.OnBulletTime(mStep);
             mPostProcess.Open();
             mNotice.Open();
-            Gun.UserGuide.OnSkillShotOrBulletTime();
         }
 
         void StartReplay()
