@@ -63,7 +63,7 @@ public class GunStageModeUI : GunUIBase {
 
 	public override void OnAccountUpdated(GunAccount prevAccount) {
 		int totalGold = Gun.Account.TotalGold;
-		SetLabel(gameObject, "Gold/Label", totalGold.ToCommaString());
+		SetLabel(gameObject, "Navigation/Gold/Label", totalGold.ToCommaString());
 	}
 	
 	//------------------------------------------------
