@@ -23,7 +23,7 @@ namespace Game.Tests
         // second of real time after it shows, so the user's touch comes after that.
         static void TouchEnemy(TestGame game)
         {
-            var m = Regex.Match(game.Do("show NpcContainer"), @"Enemy_\w+ @ (-?\d+) (-?\d+)");
+            var m = Regex.Match(game.Do("show NpcContainer"), @"Enemy_\w+\n(?: .*\n)*? +BoxCollider @ (-?\d+) (-?\d+)");
             Assert.True(m.Success);
             Thread.Sleep(600);
             game.Do("touch " + m.Groups[1].Value + " " + m.Groups[2].Value);
