@@ -613,7 +613,7 @@ namespace GunStrider
             {
                 mMuzzleDir = new Dictionary<string, int>();
 
-                var records = text.Split( '\n' );
+                var records = ( text ?? "" ).Split( '\n' );
                 foreach( var rec in records )
                 {
                     var tokens = rec.Split( new char[] { ',', ':', ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries );

@@ -439,8 +439,8 @@ public class GunRankingModeUI : GunUIBase
 			mScrollItems[entry.AccountId] = item;
 		}
 
-		// The friends list is complete, so paging margins are shown on both sides. The global list
-		// only gets a top margin when it starts at rank 1.
+		// The friends list is complete, so paging margins are hidden on both sides. The global list
+		// hides its top margin when it starts at rank 1.
 		bool topEdge = (entries[0].Rank == 1) || mShowFriends;
 		bool bottomEdge = mShowFriends;
 		mLeaderBoardScroll.ShowLoadingMargin(topEdge, bottomEdge);
@@ -593,7 +593,8 @@ public class GunRankingModeUI : GunUIBase
 		MyRankType = difficulty;
 		MyGlobalRank = myRank;
 
-		var friends = cache.Friends;
+		// A board never loaded (login preloads one difficulty) starts its friends list with the player.
+		var friends = cache.Friends ?? (cache.Friends = new List<SortedEntry>());
 
 		var entry = new SortedEntry()
 		{
@@ -754,14 +755,14 @@ public class GunRankingModeUI : GunUIBase
 
 		var cache = mLeaderBoardCache[mSelectedDifficulty];
 
-		if (mShowFriends == false && cache.Reloading == false)
+		// An empty (or unloaded) list has no rank to page from.
+		if (mShowFriends == false && cache.Reloading == false && cache.Globals != null && cache.Globals.Count > 0)
 		{
 			var entries = cache.Globals;
 
 			if (top)
 			{
-				// This assumes the global list is not empty. Each page requests up to 10 ranks.
-				// For example, with a first rank of 7, the request covers ranks 1..6.
+				// Each page requests up to 10 ranks. For example, with a first rank of 7, the request covers ranks 1..6.
 				var first = entries[0];
 				int rankStart = (LMath.Max(first.Rank - 10, 1));
 				int rankStop = first.Rank - 1;

@@ -45,6 +45,18 @@ public class UIScrollView : MonoBehaviour
         MoveRelative(move);
     }
 
+    // No prefab ships: the game's ranking list (Ranking/ScrollView) gets its prefab's values, rows 100
+    // high moving vertically, clipped to five rows.
+    void Awake()
+    {
+        if (name != "ScrollView" || transform.parent == null || transform.parent.name != "Ranking") return;
+        movement = Movement.Vertical;
+        panel.baseClipRegion = new Vector4(0f, -200f, 800f, 500f);
+        UIGrid grid = transform.Find("Grid").GetComponent<UIGrid>();
+        grid.arrangement = UIGrid.Arrangement.Vertical;
+        grid.cellHeight = 100f;
+    }
+
     void OnEnable()
     {
         Host.Pointer += OnPointer;
