@@ -54,6 +54,9 @@ namespace Example
 
         public static void Run(string[] args, TextWriter output)
         {
+            // A path may hold spaces ("Select Background"): the rest of the line.
+            if ((args[0] == "tap" || args[0] == "show") && args.Length > 2)
+                args = new[] { args[0], string.Join(" ", args, 1, args.Length - 1) };
             switch (args[0])
             {
                 case "wait":

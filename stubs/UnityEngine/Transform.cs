@@ -71,6 +71,8 @@ namespace UnityEngine
         // A path of child names separated by '/'.
         public Transform Find(string name)
         {
+            // An empty path is the transform itself.
+            if (name.Length == 0) { return this; }
             Transform current = this;
             foreach (var part in name.Split('/'))
             {

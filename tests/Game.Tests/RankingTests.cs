@@ -22,8 +22,7 @@ namespace Game.Tests
             GunRankingModeUI.ResetUpdateTime();
             game.Server.DevCode = DevCode;
             game.Do("wait 5");
-            Gun.ServerComm.Send<S_Dev>("Dev", new C_Dev { Command = "AuthDev", IntArg = DevCode },
-                (pkt, ud) => Gun.ServerComm.Send<S_Dev>("Dev", new C_Dev { Command = "StageAllClear" }, null));
+            Dev("StageAllClear");
             game.Do("wait 1");
             game.Restart();
             game.Do("wait 5");
@@ -31,8 +30,15 @@ namespace Game.Tests
                 f.Set();
         }
 
-        // A ranking run from the lobby: kills enemies (touching them where `show` puts them) until one
-        // is down, then lets them kill the player; returns the results screen.
+        // A developer command after the developer code, as the developer panel sends them.
+        static void Dev(string command)
+        {
+            Gun.ServerComm.Send<S_Dev>("Dev", new C_Dev { Command = "AuthDev", IntArg = DevCode }, (pkt, ud) =>
+                Gun.ServerComm.Send<S_Dev>("Dev", new C_Dev { Command = command }, (rsp, ud2) => Gun.Account.UpdateWithEvent(rsp.Account)));
+        }
+
+        // A ranking run from the lobby: kills enemies (touching them where `show` puts their collider) until
+        // one is down, then lets them kill the player; returns the results screen.
         static string PlayRun(TestGame game)
         {
             game.Do("tap " + Lobby + "/Button/Challenge");
@@ -41,7 +47,7 @@ namespace Game.Tests
             game.Do("wait 6");
             for (int i = 0; i < 50 && Gun.Stage.Stat.EnemyKill == 0; ++i)
             {
-                var m = Regex.Match(game.Do("show NpcContainer"), @"Enemy_\w+ @ (-?\d+) (-?\d+)");
+                var m = Regex.Match(game.Do("show NpcContainer"), @"Enemy_\w+[^@]*@ (-?\d+) (-?\d+)");
                 if (m.Success)
                     game.Do("touch " + m.Groups[1].Value + " " + m.Groups[2].Value);
                 game.Do("wait 0.2");
@@ -93,12 +99,21 @@ namespace Game.Tests
                 Assert.Contains("Shop_Button", screen);
                 Assert.DoesNotContain("Button_Start", screen);
 
-                // an unowned background can't be chosen
-                var items = GameObject.Find(Screen + "/Select Background/ScrollView/Grid").transform;
-                Host.Click(items.GetChild(2).gameObject);
+                // an unowned background can't be chosen; once owned (developer: all backgrounds) it can
+                const string Items = Screen + "/Select Background/ScrollView/Grid";
+                Func<int, GameObject> item = n => GameObject.Find(Items).transform.GetChild(n).gameObject;
+                Func<int, bool> selected = n => item(n).transform.Find("Select").gameObject.activeSelf;
+                Host.Click(item(2));
+                Assert.True(selected(1));
+                Assert.False(selected(2));
+                Dev("GetAllBg");
+                game.Do("tap " + Screen + "/Navigation/Back");
                 game.Do("wait 1");
-                Assert.True(items.GetChild(1).Find("Select").gameObject.activeSelf);
-                Assert.False(items.GetChild(2).Find("Select").gameObject.activeSelf);
+                game.Do("tap " + Lobby + "/Button/Challenge");
+                game.Do("wait 1");
+                Host.Click(item(2));
+                Assert.False(selected(1));
+                Assert.True(selected(2));
             }
         }
 
