@@ -40,6 +40,7 @@ namespace Plugins
             GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
             UTNotifications.Manager.EndProcess();
             AdColony.EndProcess();
+            UnityEngine.Advertisements.Advertisement.EndProcess();
             GameCenterManager.EndProcess();
         }
 

@@ -29,6 +29,13 @@ namespace Game.Tests
             return log.ToString().Split('\n').Count(x => x.Trim() == path);
         }
 
+        // Either ad network may play the ad.
+        static void SetAdLength(float seconds)
+        {
+            UnityEngine.Advertisements.Advertisement.SetAdLengthForTest(seconds);
+            AdColony.SetAdLengthForTest(seconds);
+        }
+
         static void OpenSettings(TestGame game)
         {
             game.Do("tap NGUI/Layers/MainUI(Clone)/Button/System/Setting");
@@ -213,11 +220,11 @@ namespace Game.Tests
                 const string Button = "NGUI/Layers/StageClear(Clone)/StageClear/Reward/Reward/Ad_Video_Button/Button";
                 int gold = Gun.Account.Gold;
 
-                UnityEngine.Advertisements.Advertisement.EndNextAdAfterForTest(3);
-                AdColony.EndNextAdAfterForTest(3);
+                SetAdLength(3);
                 game.Do("tap " + Button);
                 game.Do("wait 8");
                 Assert.Equal(gold, Gun.Account.Gold);
+                SetAdLength(6);
 
                 game.Do("tap " + Button);
                 game.Do("wait 10");

@@ -16,17 +16,18 @@ public class AdColony : MonoBehaviour
     public static string version = "stand-in";
 
     static HashSet<string> mZones = new HashSet<string>();
-    static float mNextAdLength = AdLength;
+    static float mAdLength = AdLength;
 
-    // For tests only: the next ad ends after that many seconds.
-    public static void EndNextAdAfterForTest(float seconds)
+    // For tests only: this start's ads end after that many seconds.
+    public static void SetAdLengthForTest(float seconds)
     {
-        mNextAdLength = seconds;
+        mAdLength = seconds;
     }
 
-    // The app's process ended: its listeners go.
+    // The app's process ended: its listeners and the test's length go.
     internal static void EndProcess()
     {
+        mAdLength = AdLength;
         OnVideoFinished = null;
         OnV4VCResult = null;
     }
@@ -50,9 +51,7 @@ public class AdColony : MonoBehaviour
     {
         if (!mZones.Contains(zone_id))
             return false;
-        float length = mNextAdLength;
-        mNextAdLength = AdLength;
-        StandInRunner.PlayAd(length, () =>
+        StandInRunner.PlayAd(mAdLength, () =>
         {
             if (OnVideoFinished != null)
                 OnVideoFinished(true);

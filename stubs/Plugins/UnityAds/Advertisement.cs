@@ -27,7 +27,7 @@ namespace UnityEngine.Advertisements
         const float AdLength = 6f;
 
         static bool mInitialized;
-        static float mNextAdLength = AdLength;
+        static float mAdLength = AdLength;
 
         public static string version { get { return "stand-in"; } }
 
@@ -36,10 +36,16 @@ namespace UnityEngine.Advertisements
             mInitialized = true;
         }
 
-        // For tests only: the next ad ends after that many seconds.
-        public static void EndNextAdAfterForTest(float seconds)
+        // For tests only: this start's ads end after that many seconds.
+        public static void SetAdLengthForTest(float seconds)
         {
-            mNextAdLength = seconds;
+            mAdLength = seconds;
+        }
+
+        // The app's process ended: the test's length goes.
+        internal static void EndProcess()
+        {
+            mAdLength = AdLength;
         }
 
         public static bool IsReady(string placementId)
@@ -56,9 +62,7 @@ namespace UnityEngine.Advertisements
         {
             if (!mInitialized)
                 return;
-            float length = mNextAdLength;
-            mNextAdLength = AdLength;
-            StandInRunner.PlayAd(length, () =>
+            StandInRunner.PlayAd(mAdLength, () =>
             {
                 if (showOptions != null && showOptions.resultCallback != null)
                     showOptions.resultCallback(ShowResult.Finished);
