@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW: a real HTTP request (GET, or POST with body and headers), answered before the next frame.
+// Stand-in for UnityEngine.WWW: a real HTTP request (GET, or POST with body and headers), done from the next frame on.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -9,7 +9,10 @@ namespace UnityEngine
     {
         static HttpClient sClient = new HttpClient();
 
-        public bool isDone { get; private set; }
+        // As in Unity, a request is never done in the frame that made it.
+        public bool isDone { get { return mAnswered && Time.frameCount > mFrame; } }
+        readonly int mFrame = Time.frameCount;
+        bool mAnswered;
         public float progress { get { return isDone ? 1f : 0f; } }
         public byte[] bytes { get; private set; }
         public string error { get; private set; }
@@ -21,7 +24,7 @@ namespace UnityEngine
         {
         }
 
-        // Game time runs faster than real time, so the request is awaited here and done when created.
+        // Game time runs faster than real time, so the request is awaited here.
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
@@ -51,7 +54,7 @@ namespace UnityEngine
                 var uri = new Uri(url);
                 error = "Failed to connect to " + uri.Host + ":" + uri.Port;
             }
-            isDone = true;
+            mAnswered = true;
         }
 
         public void Dispose()

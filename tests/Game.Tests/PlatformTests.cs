@@ -183,7 +183,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ThePreStageAdOfferPassesItsIdWhenWatched()
+        public void ThePreStageAdOfferPassesItsIdWhenWatchedAndNoneWhenCancelled()
         {
             using (var game = new TestGame())
             {
@@ -192,6 +192,13 @@ namespace Game.Tests
                 game.Do("tap NGUI/Layers/PopUp(Clone)/Ad_Video/Ad_Video_Button/Button");
                 game.Do("wait 8");
                 Assert.Equal("Atk", Gun.Stage.StartInfo.VideoAdsId);
+
+                // Cancelling starts the stage without it.
+                game.Restart();
+                OfferStage(game);
+                game.Do("tap NGUI/Layers/PopUp(Clone)/Ad_Video/Cancel/Button");
+                game.Do("wait 3");
+                Assert.Null(Gun.Stage.StartInfo.VideoAdsId);
             }
         }
 
