@@ -177,7 +177,9 @@ namespace GameServerStandIn
             if (Data.GunData.TryGetValue(GunGameData.MergeKeyLevel(info.GunKey, account.GetGunLevel(info.GunKey)), out gun) == false)
                 gun = Data.GunData[GunGameData.MergeKeyLevel(DefaultGunKey, 1)];
             var extra = info.VideoAdsId == null ? null : Data.StageVideoAds.Find(x => x.id == info.VideoAdsId);
-            var stat = GetPlayerStat(account, gun, extra);
+            GunGameData.ShapeDataT shape;
+            Data.PlayerData.TryGetValue(info.ShapeId ?? DefaultShapeId, out shape);
+            var stat = GetPlayerStat(account, gun, shape, extra);
 
             var run = new Run { Account = account, StartInfo = info, GoldBonus = stat.goldBonus };
             string runId = NewId();
@@ -185,10 +187,10 @@ namespace GameServerStandIn
             return new S_StageStart { RunInfo = new StageRunInfo { RunId = runId, StartInfo = info }, PlayerStat = stat };
         }
 
-        // As PlayerStat.FromAccount: the gun, the extra (a video ad's) and the account's advances.
-        PlayerStat GetPlayerStat(GunAccount account, GunGameData.GunDataT gun, GunGameData.StatValues extra)
+        // As PlayerStat.FromAccount: the gun, the shape, the extra (a video ad's) and the account's advances.
+        PlayerStat GetPlayerStat(GunAccount account, GunGameData.GunDataT gun, GunGameData.ShapeDataT shape, GunGameData.StatValues extra)
         {
-            var values = new List<GunGameData.StatValues> { gun, extra };
+            var values = new List<GunGameData.StatValues> { gun, shape, extra };
             foreach (var advance in account.Advances)
                 values.Add(Data.PlayerAdvanceData.GetAdvanceData(advance.Key, advance.Value));
             var stat = new PlayerStat();
