@@ -44,6 +44,8 @@ namespace GunStrider
 			}
 			if(mInitCallback!=null)
 			{
+				// A call made while the connection is pending is answered with it.
+				mInitCallback += callback;
 				return;
 			}
 

@@ -11,6 +11,9 @@ namespace GunStrider
         /// </summary>
         public GunGameData.GunDataT GetInvenGunData(string gunKey, bool orDefault = false)
         {
+            // No gun chosen yet means the default gun, as GunStageStarter has it.
+            if (string.IsNullOrEmpty(gunKey))
+                gunKey = DefaultGunKey;
             GunGameData.GunDataT data;
             int level = GetGunLevel(gunKey);
             if (level > 0 && Gun.GameData.GunData.TryGetValue(GunGameData.MergeKeyLevel(gunKey, level), out data))

@@ -74,9 +74,10 @@ namespace IxriVo
             return new string(s);
         }
 
+        // default(T) for an empty list (GunComboAnimSet relies on it).
         public static T SelectAny<T>(this IList<T> list)
         {
-            return list[Rand.Next(list.Count)];
+            return list.Count == 0 ? default(T) : list[Rand.Next(list.Count)];
         }
 
         // Index picked with the chance weights[i] / sum of weights.

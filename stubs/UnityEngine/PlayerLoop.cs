@@ -252,6 +252,9 @@ namespace UnityEngine
                     f.SetValue(c, asset);
                 }
             }
+            // A prefab's renderer has its material.
+            var renderer = c as Renderer;
+            if (renderer != null && renderer.sharedMaterials.Length == 0) { renderer.sharedMaterial = new Material { name = "Material" }; }
         }
 
         static object New(Type t)
