@@ -419,8 +419,10 @@ namespace GunStrider
                 var endIndex = LMath.Round(center + zoneVariance);
                 if (startIndex < prevIndex)
                     startIndex = prevIndex;
-                if (shotCount < endIndex)
-                    endIndex = shotCount;
+                // The last shot is the hidden end of the recording, with no shot after it to
+                // measure a zoom against, so the windows stop before it.
+                if (shotCount - 1 < endIndex)
+                    endIndex = shotCount - 1;
                 prevIndex = endIndex;
 
                 var indexList = LRandom.SnakeShuffle(startIndex, endIndex - startIndex);

@@ -392,7 +392,7 @@ namespace GunStrider
 				SetButtonConnected("Setting/Facebook", facebook ?? GunFacebook.IsLogin);
 			});
 
-			string platformName = "Google";
+			string platformName = (Gun.Platform is GunAppStore) ? "Apple" : "Google";
 			if (platformName.IsValid())
 			{
 				var path = "Setting/" + platformName;

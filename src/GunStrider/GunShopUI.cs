@@ -274,8 +274,8 @@ public class GunShopUI : GunUIBase {
 		LastPurchasingProductId = productId;
 		
 		if (Gun.Account.AlreadyPurchased(productId)) {
-			// Goes through the error handler with code 0 so the UI is unblocked and the error
-			// handler shows its message.
+			// Goes through the error handler with code 0, which shows no message: the UI is
+			// unblocked and the buzz plays.
 			OnPurchasePrepareError(0, null);
 			return;
 		}

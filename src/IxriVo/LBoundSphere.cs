@@ -12,7 +12,7 @@ namespace IxriVo
 
         public LBoundBox GetBox()
         {
-            return LBoundBox.FromCenterSize(this.Center, this.Radius);
+            return LBoundBox.FromCenterSize(this.Center, this.Radius * 2);
         }
     }
 }

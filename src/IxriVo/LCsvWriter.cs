@@ -24,8 +24,9 @@ namespace IxriVo
             {
                 value = string.Empty;
             }
-            bool flag = ((value != null) && (value.Length > 0)) && value.All(ch => char.IsWhiteSpace(ch));
-            if ((value.IndexOfAny(new char[] { '\n', ',', '"' }) != -1) || flag)
+            // Blanks at either end are quoted, as the reader drops them outside quotes.
+            bool flag = (value.Length > 0) && (char.IsWhiteSpace(value[0]) || char.IsWhiteSpace(value[value.Length - 1]));
+            if ((value.IndexOfAny(new char[] { '\n', '\r', ',', '"' }) != -1) || flag)
             {
                 int length = this.mBuilder.Length;
                 this.mBuilder.Append("\"");

@@ -53,7 +53,7 @@ namespace Game.Tests
             var rows = new[]
             {
                 new[] { "plain", "with,comma", "quote\"inside" },
-                new[] { "multi\r\nline", "   ", "" },
+                new[] { "multi\r\nline", "   ", "", " padded\t", "cr\r" },
             };
             var writer = new LCsvWriter();
             foreach (var row in rows) writer.AddLine(row);
