@@ -80,7 +80,8 @@ namespace GunStrider
             return stat;
         }
 
-        void Add(GunGameData.StatValues v)
+        // Adds a row's stat bonuses; a null row adds nothing.
+        public void Add(GunGameData.StatValues v)
         {
             if (v == null)
                 return;

@@ -190,22 +190,12 @@ namespace GameServerStandIn
         // As PlayerStat.FromAccount: the gun, the shape, the extra (a video ad's) and the account's advances.
         PlayerStat GetPlayerStat(GunAccount account, GunGameData.GunDataT gun, GunGameData.ShapeDataT shape, GunGameData.StatValues extra)
         {
-            var values = new List<GunGameData.StatValues> { gun, shape, extra };
-            foreach (var advance in account.Advances)
-                values.Add(Data.PlayerAdvanceData.GetAdvanceData(advance.Key, advance.Value));
             var stat = new PlayerStat();
-            foreach (var v in values.Where(x => x != null))
-            {
-                stat.atk += v.addAtk;
-                stat.heart += v.addHeart;
-                stat.exemption += v.addExemption;
-                stat.skillAtk += v.addSkillAtk;
-                stat.skillMaxCount += v.addSkillCount;
-                stat.skillRecovery += v.addSkillRecovery;
-                stat.bulletTimeCount += v.addBulletTimeCount;
-                stat.bulletTimeDuration += v.addBulletTimeDuration;
-                stat.goldBonus += v.addGoldBonus;
-            }
+            stat.Add(gun);
+            stat.Add(shape);
+            stat.Add(extra);
+            foreach (var advance in account.Advances)
+                stat.Add(Data.PlayerAdvanceData.GetAdvanceData(advance.Key, advance.Value));
             return stat;
         }
 
