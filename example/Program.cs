@@ -1,7 +1,9 @@
 // The host's part: puts the scene's own scripts on scene objects, as loading the scene would, runs frames, and
 // reads commands from standard input, one a line (the game is paused between them):
-//   wait SECONDS | tap PATH[#N][/PATH] | type PATH TEXT | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 [PATH] | key escape | show [PATH] | quit
+//   wait SECONDS | tap PATH | type PATH TEXT | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 [PATH] | key escape | show [PATH] | quit
+// A PATH finds only what is there (PART#N: the N-th of same-named objects); it creates nothing.
 using System;
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using GunStrider;
@@ -60,19 +62,33 @@ namespace Example
             // A path may hold spaces ("Select Background"): the rest of the line.
             if ((args[0] == "tap" || args[0] == "show") && args.Length > 2)
                 args = new[] { args[0], string.Join(" ", args, 1, args.Length - 1) };
+            // The object a command names; a path that isn't there changes nothing.
+            string path = args[0] == "show" ? (args.Length > 1 ? args[1] : "NGUI")
+                : args[0] == "tap" || args[0] == "type" ? args[1] : args[0] == "drag" && args.Length > 5 ? args[5] : null;
+            var target = path == null ? null : Find(path);
+            if (path != null && target == null)
+            {
+                output.WriteLine("no such object: " + path);
+                return;
+            }
             switch (args[0])
             {
                 case "wait":
                     Host.RunSeconds(Number(args[1]));
                     break;
                 case "tap":
-                    Host.Click(Find(args[1]));
+                    Host.Click(target);
                     break;
                 case "type":
                     // Text typed into the input field at PATH, then Return.
-                    var input = GameObject.Find(args[1]).GetComponent<UIInput>();
-                    input.value = string.Join(" ", args, 2, args.Length - 2);
-                    input.Submit();
+                    var inputs = target.GetComponents<UIInput>();
+                    if (inputs.Length == 0)
+                    {
+                        output.WriteLine("no input field: " + path);
+                        return;
+                    }
+                    inputs[0].value = string.Join(" ", args, 2, args.Length - 2);
+                    inputs[0].Submit();
                     Host.Step();
                     break;
                 case "touch":
@@ -80,14 +96,13 @@ namespace Example
                     break;
                 case "drag":
                     // With a path, NGUI's drag messages go to that object too (a collider under the touch).
-                    Host.Drag(new Vector2(Number(args[1]), Number(args[2])), new Vector2(Number(args[3]), Number(args[4])), 0.25f,
-                        args.Length > 5 ? Find(args[5]) : null);
+                    Host.Drag(new Vector2(Number(args[1]), Number(args[2])), new Vector2(Number(args[3]), Number(args[4])), 0.25f, target);
                     break;
                 case "key":
                     Host.PressKey(args[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), args[1], true));
                     break;
                 case "show":
-                    Show(GameObject.Find(args.Length > 1 ? args[1] : "NGUI").transform, "", output);
+                    Show(target.transform, "", output);
                     break;
                 default:
                     output.WriteLine("unknown command: " + args[0]);
@@ -95,22 +110,31 @@ namespace Example
             }
         }
 
-        // PATH#N: the N-th (from 1) of the children that share the path's last name; a path may go on below it.
+        // The object at a scene path of root and child names, only as far as it exists (the stand-in's
+        // GameObject.Find would make the missing part): null when it isn't there. NAME#N is the N-th (from 1)
+        // of the same-named objects at that place.
         static GameObject Find(string path)
         {
-            int mark = path.LastIndexOf('#');
-            if (mark < 0)
-                return GameObject.Find(path);
-            int slash = path.LastIndexOf('/', mark), end = path.IndexOf('/', mark);
-            var parent = GameObject.Find(path.Substring(0, slash)).transform;
-            string name = path.Substring(slash + 1, mark - slash - 1);
-            int n = int.Parse(end < 0 ? path.Substring(mark + 1) : path.Substring(mark + 1, end - mark - 1));
-            for (int i = 0; i < parent.childCount; ++i)
+            Transform current = null;
+            foreach (var part in path.Trim('/').Split('/'))
             {
-                if (parent.GetChild(i).name == name && --n == 0)
-                    return end < 0 ? parent.GetChild(i).gameObject : parent.GetChild(i).Find(path.Substring(end + 1)).gameObject;
+                int mark = part.LastIndexOf('#');
+                string name = mark < 0 ? part : part.Substring(0, mark);
+                int n = mark < 0 ? 1 : int.Parse(part.Substring(mark + 1));
+                IEnumerable places = current ?? (IEnumerable)Array.ConvertAll(Host.Roots(), go => go.transform);
+                current = null;
+                foreach (Transform tm in places)
+                {
+                    if (tm.name == name && --n == 0)
+                    {
+                        current = tm;
+                        break;
+                    }
+                }
+                if (current == null)
+                    return null;
             }
-            throw new ArgumentException("no such object: " + path);
+            return current.gameObject;
         }
 
         static float Number(string text)

@@ -8,7 +8,7 @@ namespace UnityEngine
         public static void Log(object message) { Console.Error.WriteLine(message); }
         public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-        public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
+        public static void LogException(Exception exception) { Host.LastException = exception; Console.Error.WriteLine("Exception: " + exception); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogErrorFormat(Object context, string format, params object[] args) { LogError(string.Format(format, args)); }
     }

@@ -15,7 +15,8 @@ namespace UnityEngine
         // Set by Application.Quit: the host's loop ends; RunFrames/RunSeconds stop early.
         public static bool QuitRequested { get { return Application.sQuit; } }
 
-        // The last exception a script threw (they are logged and the loop goes on, as in Unity).
+        // The last exception logged through Debug.LogException (a script's exception is logged and the loop goes
+        // on, as in Unity).
         public static Exception LastException;
 
         // The object and screen position of the touch or click being delivered, and its phase
@@ -29,7 +30,6 @@ namespace UnityEngine
 
         internal static void Report(Exception e)
         {
-            LastException = e;
             Debug.LogException(e);
         }
 

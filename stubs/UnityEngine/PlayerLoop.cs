@@ -232,13 +232,18 @@ namespace UnityEngine
             }
         }
 
-        // A component of a placeholder prefab gets what the prefab would have assigned: a blank asset, or for a
-        // Transform or GameObject field a placeholder child named after the field.
+        // A component of a placeholder prefab gets what the prefab would have assigned: a blank asset, for a
+        // Transform or GameObject field a placeholder child named after the field, and for an array of Transforms
+        // two such children (field name and index), the fewest a line of points (a trail) needs.
         internal static void FillPlaceholderReferences(Component c, GameObject go)
         {
             foreach (var f in SerializedFields(c.GetType(), false))
             {
                 var t = f.FieldType;
+                if (t == typeof(Transform[]) && ((Array)f.GetValue(c)).Length == 0)
+                {
+                    f.SetValue(c, new[] { go.transform.Find(f.Name + 0), go.transform.Find(f.Name + 1) });
+                }
                 if (f.GetValue(c) != null || !typeof(Object).IsAssignableFrom(t) || t.IsAbstract) { continue; }
                 if (t == typeof(Transform) || t == typeof(GameObject))
                 {

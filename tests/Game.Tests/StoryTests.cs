@@ -86,6 +86,7 @@ namespace Game.Tests
             {
                 TapStage(game, 1);
                 game.Do("key escape");
+                game.Do("wait 0.1");
                 Assert.True(Gun.Stage.IsPaused);
                 game.Do("tap NGUI/Layers/PopUp(Clone)/PauseDialog/Button_Resume/Icon");
                 Assert.False(Gun.Stage.IsPaused);
@@ -118,6 +119,8 @@ namespace Game.Tests
                     invincible.SetValue(null, false);
                 }
                 Assert.True(Gun.Account.Records.ContainsKey(1));
+                // no script of the stage threw
+                Assert.Null(UnityEngine.Host.LastException);
                 var results = game.Do("show NGUI/Layers/StageClear(Clone)");
                 Assert.Matches("Gold_Label \"[1-9]", results);
             }
