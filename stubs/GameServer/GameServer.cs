@@ -23,7 +23,7 @@ namespace GameServerStandIn
     /// <summary>
     /// Answers the game's POST /path requests: the body is ciphered with the key the client sends
     /// in "x-dm-c" (Base64), the answer with the same key; an error is status 400 with "dm.ern".
-    /// Accounts live in memory only.
+    /// Accounts live in memory only. It also serves the datasheet workbook under GET /drive/.
     /// </summary>
     public partial class GameServer
     {
@@ -113,6 +113,16 @@ namespace GameServerStandIn
             }
 
             var rsp = ctx.Response;
+            // The datasheet download of the developer panel's data reload (an address the client's URL setting
+            // points here).
+            if (ctx.Request.HttpMethod == "GET" && path.StartsWith("drive/"))
+            {
+                if (Log != null)
+                    Log.WriteLine(path);
+                rsp.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+                rsp.Close(mData.Workbook(), false);
+                return;
+            }
             int error = 0;
             byte[] answer = null;
             try

@@ -1,4 +1,6 @@
 // Stand-in for UnityEngine.WWW: a real HTTP request (GET, or POST with body and headers), done from the next frame on.
+// Its one setting, the environment variable GAME_URL_MAP, points addresses elsewhere: "FROM=TO" pairs split by
+// spaces; a URL that starts with FROM starts with TO instead (the first pair that fits).
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -27,6 +29,7 @@ namespace UnityEngine
         // Game time runs faster than real time, so the request is awaited here.
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
+            url = Map(url);
             var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (postData != null)
                 request.Content = new ByteArrayContent(postData);
@@ -55,6 +58,17 @@ namespace UnityEngine
                 error = "Failed to connect to " + uri.Host + ":" + uri.Port;
             }
             mAnswered = true;
+        }
+
+        static string Map(string url)
+        {
+            foreach (var pair in (Environment.GetEnvironmentVariable("GAME_URL_MAP") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0 && url.StartsWith(pair.Substring(0, eq), StringComparison.Ordinal))
+                    return pair.Substring(eq + 1) + url.Substring(eq);
+            }
+            return url;
         }
 
         public void Dispose()

@@ -1,9 +1,7 @@
-using System.Collections;
-using System.IO;
+using System;
 using System.Reflection;
-using ClosedXML.Excel;
 using GunStrider;
-using UnityEngine;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Game.Tests
@@ -83,49 +81,48 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void DataReloadReadsAWorkbookAndAFailedDownloadKeepsTheData()
+        // The panel's n-th button (from 1), as laid out: the commands, then the toggles.
+        static void Command(TestGame game, int n)
         {
-            var data = new GunGameData();
-            using (var book = new XLWorkbook())
-            {
-                var gun = book.AddWorksheet("GunData");
-                gun.Cell(1, 1).Value = "id"; gun.Cell(1, 2).Value = "price"; gun.Cell(1, 3).Value = "isInAppPurchase";
-                gun.Cell(2, 1).Value = "Default_1"; gun.Cell(2, 2).Value = 300; gun.Cell(2, 3).Value = true;
-                var stage = book.AddWorksheet("StageData");
-                stage.Cell(1, 1).Value = "stageId"; stage.Cell(1, 2).Value = "endTime";
-                stage.Cell(2, 1).Value = 1; stage.Cell(2, 2).Value = 30;
-                var phases = book.AddWorksheet("StageModeData");
-                phases.Cell(1, 1).Value = "stageId"; phases.Cell(1, 2).Value = "difficulty"; phases.Cell(1, 3).Value = "ratio";
-                phases.Cell(2, 1).Value = 1; phases.Cell(2, 2).Value = "Easy"; phases.Cell(2, 3).Value = "{\"Speed\": 2}";
-                var achievement = book.AddWorksheet("AchievementData");
-                achievement.Cell(1, 1).Value = "id"; achievement.Cell(1, 2).Value = "rewardValue";
-                achievement.Cell(2, 1).Value = 1; achievement.Cell(2, 2).Value = 100;
-                var skill = book.AddWorksheet("SkillShotData");
-                skill.Cell(1, 1).Value = "gaugeSize"; skill.Cell(2, 1).Value = 50.5;
-                var ms = new MemoryStream();
-                book.SaveAs(ms);
-                data.LoadFromExcel(ms.ToArray());
-            }
-            Assert.Equal(300, data.GunData["Default_1"].price);
-            Assert.True(data.GunData["Default_1"].isInAppPurchase);
-            Assert.Equal(30, data.GetStageData(1).endTime);
-            Assert.Equal(2f, data.StageModeData[0].ratio[EnemyType.Speed]);
-            Assert.Equal("100", data.AchievementData[0].rewardValue);
-            Assert.Equal(50.5f, data.SkillShotData.gaugeSize);
+            game.Do("tap " + Panel + "/Button");
+            game.Do("tap " + Panel + "/Commands/Panel/Child0(Clone)#" + n);
+            game.Do("wait 1");
+        }
 
+        [Fact]
+        public void DataReloadLoadsTheServersWorkbookAndAFailedDownloadKeepsTheData()
+        {
             using (var game = new TestGame())
             {
-                game.Do("wait 5");
+                game.Server.DevCode = 4321;
+                EnterCode(game, 4321);
                 var loaded = Gun.GameData;
-                // the reload's download, from an address that answers an error
-                var reload = (IEnumerator)DevCommand.GetMethod("ReloadDataCoroutine", BindingFlags.Static | BindingFlags.NonPublic)
-                    .Invoke(null, new object[] { "http://game-server.example:5679/Datasheet.xlsx" });
-                while (reload.MoveNext())
-                {
-                }
+                // the first command, "데이터 리로딩" (ReloadData), from an address that answers an error
+                Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://drive.google.com/=http://127.0.0.1:5679/missing/");
+                Command(game, 1);
                 Assert.Same(loaded, Gun.GameData);
                 Assert.Contains("Data reloading ERROR", game.Do("show NGUI/TopMostLayer/Status"));
+
+                Environment.SetEnvironmentVariable("GAME_URL_MAP", TestGame.UrlMap);
+                Command(game, 1);
+                Assert.Contains("Label \"Data reloaded.\"", game.Do("show NGUI/TopMostLayer/Status"));
+                Assert.NotSame(loaded, Gun.GameData);
+                Assert.Equal(JsonConvert.SerializeObject(game.Server.Datasheet.Data), JsonConvert.SerializeObject(Gun.GameData));
+                Command(game, 1);
+                Assert.Contains("Label \"Data not changed\"", game.Do("show NGUI/TopMostLayer/Status"));
+            }
+        }
+
+        [Fact]
+        public void TheDevServerCommandLogsInAgainOnThisMachine()
+        {
+            using (var game = new TestGame())
+            {
+                game.Server.DevCode = 4321;
+                EnterCode(game, 4321);
+                // the ninth command, "개발서버접속" (ReconnectToDevServer)
+                Command(game, 9);
+                Assert.Contains("Label \"Connected\"", game.Do("show NGUI/TopMostLayer/Status"));
             }
         }
     }

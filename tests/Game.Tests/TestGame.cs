@@ -17,8 +17,12 @@ namespace Game.Tests
         readonly List<string> mDataDirs = new List<string>();
         readonly FileStream mPortLock = LockPort();
 
+        // The engine stand-in's URL setting, as start.sh sets it: the dev server and the datasheet download here.
+        public const string UrlMap = "http://192.168.0.2:5679/=http://127.0.0.1:5679/ https://drive.google.com/=http://127.0.0.1:5679/drive/";
+
         public TestGame(bool withServer = true)
         {
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", UrlMap);
             if (withServer)
             {
                 Server = new GameServer();
