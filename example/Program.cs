@@ -1,5 +1,6 @@
 // The host's part: puts the scene's own scripts on scene objects, as loading the scene would, runs frames, and
-// reads commands from standard input, one a line (the game is paused between them):
+// reads commands from standard input, one a line (the game is paused between them); "--scene SceneTest" starts
+// the shooting test scene instead:
 //   wait SECONDS | tap PATH | type PATH TEXT | touch X Y [SECONDS] | drag X1 Y1 X2 Y2 [PATH] | key escape | show [PATH] | quit
 // A PATH finds only what is there (PART#N: the N-th of same-named objects); it creates nothing.
 using System;
@@ -13,9 +14,20 @@ namespace Example
 {
     public static class Program
     {
-        public static void Main()
+        // Example [--scene SceneTest]: the game's scene, or the shooting test scene.
+        public static void Main(string[] options)
         {
-            Start();
+            if (options.Length > 0)
+            {
+                if (options.Length != 2 || options[0] != "--scene" || options[1] != "SceneTest")
+                {
+                    Console.Error.WriteLine("usage: Example [--scene SceneTest]");
+                    return;
+                }
+                StartSceneTest();
+            }
+            else
+                Start();
             Host.RunSeconds(1f);
             string line;
             while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
@@ -55,6 +67,14 @@ namespace Example
             var game = GameObject.Find("Game");
             game.AddComponent<GunAssets>();
             game.AddComponent<GunContext>();
+        }
+
+        // What loading the shooting test scene does: the player as the scene holds it, then the scene's script,
+        // whose Awake finds that player.
+        public static void StartSceneTest()
+        {
+            GameObject.Find("PC_Male").AddComponent<GunPlayer>();
+            GameObject.Find("SceneTest").AddComponent<GunSceneTest>();
         }
 
         public static void Run(string[] args, TextWriter output)
@@ -142,8 +162,8 @@ namespace Example
             return float.Parse(text, CultureInfo.InvariantCulture);
         }
 
-        // The active objects under tm, one a line and indented by depth, with their label texts and, for
-        // objects with a collider, the screen position of its centre; "[button]" marks a button.
+        // The active objects under tm, one a line and indented by depth, with their label texts, for objects
+        // with a collider the screen position of its centre, and the clips an animation plays; "[button]" marks a button.
         static void Show(Transform tm, string indent, TextWriter output)
         {
             if (!tm.gameObject.activeInHierarchy)
@@ -172,6 +192,15 @@ namespace Example
             }
             if (tm.GetComponents<UnityEngine.UI.Button>().Length > 0 || tm.GetComponents<UIButton>().Length > 0)
                 line += " [button]";
+            // An animation's playing clips, at their normalised time.
+            foreach (var anim in tm.GetComponents<Animation>())
+            {
+                foreach (AnimationState state in anim)
+                {
+                    if (state.enabled)
+                        line += string.Format(CultureInfo.InvariantCulture, " playing {0} {1:0.00}", state.name, state.normalizedTime);
+                }
+            }
             output.WriteLine(line);
             for (int i = 0; i < tm.childCount; ++i)
             {

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's plain assets and effects: TextAsset, Font, ParticleSystem, and the immediate-mode GUI (draws nothing).
+// Stand-in for UnityEngine's plain assets and effects: TextAsset, Font, ParticleSystem, and the immediate-mode GUI
+// (draws nothing; the frame's labels are kept in Host.GuiLabels).
 namespace UnityEngine
 {
     public class TextAsset : Object
@@ -40,6 +41,7 @@ namespace UnityEngine
     {
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            Host.GuiLabels.Add((position, text, style));
         }
     }
 }

@@ -1,6 +1,6 @@
 // Host API of the engine stand-in (not part of Unity): the start program (example/) and the tests drive the
 // player loop and feed input through it. A frame is 1/60 s of game time scaled by Time.timeScale; per frame:
-// Start, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys (Awake/OnEnable run on AddComponent).
+// Start, Update, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, destroys (Awake/OnEnable run on AddComponent).
 // FeedTouch/Touch/Drag/PressKey/Click run the frames they need; Click delivers OnPress(true), OnPress(false), OnClick to
 // the object's components as NGUI's UICamera does, and raises Pointer first so the NGUI stand-in can follow.
 using System;
@@ -24,6 +24,9 @@ namespace UnityEngine
         public static event Action<GameObject, Vector2, TouchPhase> Pointer;
         public static GameObject PointerTarget { get; private set; }
         public static Vector2 PointerPosition { get; private set; }
+
+        // What OnGUI drew with GUI.Label in the last frame.
+        public static readonly List<(Rect position, string text, GUIStyle style)> GuiLabels = new List<(Rect, string, GUIStyle)>();
 
         static readonly List<Touch> sNextTouches = new List<Touch>();
         static readonly HashSet<KeyCode> sNextKeys = new HashSet<KeyCode>();
@@ -132,6 +135,7 @@ namespace UnityEngine
             sNextKeys.Clear();
             Input.sTouches = new Touch[0];
             Input.sKeysDown.Clear();
+            GuiLabels.Clear();
             Resources.sCache.Clear();
             PlayerPrefs.sValues = null;
             LastException = null;

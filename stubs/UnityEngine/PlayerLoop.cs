@@ -144,7 +144,7 @@ namespace UnityEngine
             c.mDestroyed = true;
         }
 
-        // One frame: Start, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys.
+        // One frame: Start, Update, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, destroys.
         internal static void RunFrame()
         {
             var behaviours = sBehaviours.ToArray();
@@ -163,6 +163,11 @@ namespace UnityEngine
             foreach (var b in behaviours)
             {
                 if (b.mStarted && b.isActiveAndEnabled) { Call(b, "LateUpdate", null, false); }
+            }
+            Host.GuiLabels.Clear();
+            foreach (var b in behaviours)
+            {
+                if (b.mStarted && b.isActiveAndEnabled) { Call(b, "OnGUI", null, false); }
             }
             sInEndOfFrame = true;
             foreach (var co in sCoroutines.ToArray())

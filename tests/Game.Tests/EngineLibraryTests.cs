@@ -13,6 +13,18 @@ namespace Game.Tests
         class Runner : MonoBehaviour { }
 
         [Fact]
+        public void TheFpsDisplayDrawsTheFrameRateScaledToTheScreen()
+        {
+            Host.Reset();
+            new GameObject("Fps").AddComponent<LFPSDisplay>();
+            Host.RunSeconds(1f);
+
+            var label = Assert.Single(Host.GuiLabels);
+            Assert.Equal("60", label.text);
+            Assert.Equal(25 * Screen.height / 720, label.style.fontSize);
+        }
+
+        [Fact]
         public void FindChildTakesAPathAndSearchForNameFindsInactiveObjects()
         {
             Host.Reset();

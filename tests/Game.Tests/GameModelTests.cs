@@ -1,12 +1,31 @@
 using System.Collections.Generic;
 using GunStrider;
 using IxriVo;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     public class GameModelTests
     {
+        [Fact]
+        public void AnimTimeHoldsTheNamedClipAtItsTime()
+        {
+            Host.Reset();
+            var go = new GameObject("Model");
+            var anim = go.AddComponent<Animation>();
+            var preview = go.AddComponent<AnimTime>();
+            preview.Name = "shot";
+            preview.Time = 0.25f;
+            Host.Step();
+
+            var state = anim["shot"];
+            Assert.True(state.enabled);
+            Assert.Equal(1f, state.weight);
+            Assert.Equal(0f, state.speed);
+            Assert.Equal(0.25f, state.normalizedTime);
+        }
+
         [Fact]
         public void GradeCountsClearNoCivilianAndNoMiss()
         {

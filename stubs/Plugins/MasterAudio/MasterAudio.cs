@@ -1,4 +1,5 @@
-// Stand-in for Master Audio's MasterAudio: keeps the sound groups, muted buses and playing variations; makes no sound.
+// Stand-in for Master Audio's MasterAudio: keeps the sound groups, muted buses and playing variations; makes no sound,
+// but logs each sound it plays.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -77,6 +78,7 @@ namespace DarkTonic.MasterAudio
             }
 
             chosen.Play(volumePercentage, pitch, delaySoundTime);
+            Debug.Log("MasterAudio plays " + sType + " (" + chosen.name + ")");
             return new PlaySoundResult() { ActingVariation = chosen };
         }
 
