@@ -73,9 +73,13 @@ namespace GameServerStandIn
                             sheet.Cell(r, 1).Value = row.Name;
                         foreach (var field in ((JObject)row.Value).Properties())
                         {
-                            if (header.IndexOf(field.Name) < 0)
+                            int column = header.IndexOf(field.Name);
+                            if (column < 0)
+                            {
+                                column = header.Count;
                                 header.Add(field.Name);
-                            sheet.Cell(r, header.IndexOf(field.Name) + 1).Value = CellValue(field.Value);
+                            }
+                            sheet.Cell(r, column + 1).Value = CellValue(field.Value);
                         }
                         ++r;
                     }

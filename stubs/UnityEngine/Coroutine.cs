@@ -73,7 +73,7 @@ namespace UnityEngine
                 }
                 catch (Exception e)
                 {
-                    Host.Report(e);
+                    Debug.LogException(e);
                     break;
                 }
                 if (!more) { mStack.Pop(); continue; }

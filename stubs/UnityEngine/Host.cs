@@ -31,11 +31,6 @@ namespace UnityEngine
         static readonly List<Touch> sNextTouches = new List<Touch>();
         static readonly HashSet<KeyCode> sNextKeys = new HashSet<KeyCode>();
 
-        internal static void Report(Exception e)
-        {
-            Debug.LogException(e);
-        }
-
         // The scene's root objects, in creation order (for listing the scene).
         public static GameObject[] Roots()
         {

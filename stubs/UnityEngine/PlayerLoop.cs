@@ -62,7 +62,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Host.Report(e.InnerException);
+                Debug.LogException(e.InnerException);
             }
             return true;
         }
