@@ -94,6 +94,7 @@ namespace GunStrider
 		{
 			mCurrentView = LMath.Clamp(viewIndex, 0, mViewCount-1);
 			mAhievementList.localPosition = new Vector3(-mCurrentView * ViewWidth, 0, 0);
+			mBackground.localPosition = new Vector3(-mCurrentView * ViewWidth / 17f, 0, 0);
 			LExtenstion.FindChild(this, "Arrow_L").SetActive(mCurrentView > 0);
 			LExtenstion.FindChild(this, "Arrow_R").SetActive(mCurrentView < mViewCount-1);
 		}

@@ -67,9 +67,9 @@ namespace GunStrider
 				mDoubleClickEvent();
 		}
 
-		void OnPress()
+		void OnPress(bool isPressed)
 		{
-			if(mActionOnPress && mClickEvent != null)
+			if(isPressed && mActionOnPress && mClickEvent != null)
 				mClickEvent();
 		}
 	

@@ -50,7 +50,7 @@ namespace GunStrider
         public static void StatusWarn(string fmt, params object[] args)
         {
             string msg = string.Format(fmt, args);
-            LogWarn(msg);
+            LogWarn("{0}", msg);
             SetStatus(5,
                 new Color32(86, 80, 0, 255),
                 msg);
@@ -59,7 +59,7 @@ namespace GunStrider
         public static void StatusError(string fmt, params object[] args)
         {
             string msg = string.Format(fmt, args);
-            LogWarn(msg);
+            LogWarn("{0}", msg);
             SetStatus(-1,
                 new Color32(86, 0, 0, 255),
                 msg);

@@ -11,6 +11,9 @@ namespace GunStrider
 #elif UNITY_IOS
 		const int AppId = 0;
 		const string AppKey = "YOUR_PARTYTRACK_APP_KEY";
+#else
+		const int AppId = 0;
+		const string AppKey = "";
 #endif
 
 		const int Event_Tutorial = 62366;

@@ -174,6 +174,7 @@ namespace GunStrider
         {
             // NPC index 0 maps to Enemy_1. Indices outside 0 to 5, or any index when NoNpc is set,
             // are ignored by the lookup below.
+            if (index < 0) return;
             SetSource((Index)(index+1), npc);
         }
 

@@ -110,9 +110,10 @@ namespace GunStrider
 	
 		public static void RegisterPushId()
 		{
-			// Registers only when no push id is stored; the handler is added on each such call.
+			// Registers only when no push id is stored; the handler is added once however often this runs.
 			if(Gun.Account.PushId.IsEmpty())
 			{
+				UTNotifications.Manager.Instance.OnSendRegistrationId -= OnPushIdLoadResult;
 				UTNotifications.Manager.Instance.OnSendRegistrationId += OnPushIdLoadResult;
 				GunDebug.Log("Registering push id");
 				UTNotifications.Manager.Instance.Initialize(false);

@@ -96,6 +96,7 @@ namespace GunStrider
             if (mPlayer != null) mPlayer.Destroy();
             if (mTouchPad != null) UnityEngine.Object.Destroy(mTouchPad);
             if (mSlider != null) mSlider.gameObject.Destroy();
+            if (mEtcAsset != null) mEtcAsset.gameObject.Destroy();
         }
 
         // 캐릭터 창에 사용 (선택하기 위하여 움직임이 가능해야 함)

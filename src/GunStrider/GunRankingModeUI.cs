@@ -352,6 +352,12 @@ public class GunRankingModeUI : GunUIBase
 		var cache = mLeaderBoardCache[difficulty];
 		cache.Reloading = false;
 
+		// A page for a board that is no longer shown, or for a closed screen, is dropped.
+		if (Gun.UIManager.IsValid(this) == false || mShowFriends || difficulty != mSelectedDifficulty)
+		{
+			return;
+		}
+
 		var entries = GetEntries(data, false);
 
 		// An empty page means the end of the board in that direction, so the loading margin on

@@ -125,7 +125,8 @@ namespace GunStrider
 			Gun.UIManager.UnblockUI();
 
 			GunNetworkHandler.HandleError(error, delegate() {
-				mOnError(error);
+				if (mOnError != null)
+					mOnError(error);
 			});
 		}
 

@@ -28,6 +28,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AButtonThatActsOnPressActsOncePerTap()
+        {
+            Host.Reset();
+            var button = new GameObject("Pause_Icon");
+            button.AddComponent<BoxCollider>();
+            int taps = 0;
+            GunClickable.SetAction(button, string.Empty, () => ++taps, true);
+            Host.Click(button);
+            Assert.Equal(1, taps);
+        }
+
+        [Fact]
         public void SettingsTogglesPersistAcrossARestart()
         {
             using (var game = Lobby())
