@@ -223,6 +223,7 @@ namespace GunStrider
 			mTimeRate = 1.0f;
 			mCurrentHp = 0;
 			mPartDestoryHp = null;
+			mParts = null;
 			
 			mTm = null;
 			mFinished = false;

@@ -65,7 +65,7 @@ namespace GunStrider
 			{
 				LDebug.Log("REQUEST SEND", reqType, fullUrl, request.ToDebugString());
 
-				WWW www = new WWW(fullUrl, encReqBin, reqHeader);
+				using WWW www = new WWW(fullUrl, encReqBin, reqHeader);
 
 				// 응답 대기
 				for (float waitSec = 0; www.isDone == false; waitSec += Time.deltaTime)

@@ -518,15 +518,16 @@ namespace GunStrider
 		void OnBindError(int error, object userData)
 		{
 			Gun.UIManager.UnblockUI();
-			// Error 1 from Bind needs a new login that restarts the lobby; mPlatformBusy is not
-			// cleared on this path.
+			// Error 1 from Bind needs a new login that restarts the lobby; mPlatformBusy is
+			// cleared on this path only if that login fails.
 			if (error == 1)
 			{
 				GunServerLogin.StartLogin(delegate(S_Login pkt) {
 					GunDebug.Log("Login for E_Bind.LoginRequired");
 					Gun.MainUI.StartLobby(false);
 				}, delegate(int err) {
-					return;
+					UpdatePlatformButtonStatus();
+					mPlatformBusy = false;
 				});
 				return;
 			}

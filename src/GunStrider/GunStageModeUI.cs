@@ -99,6 +99,7 @@ public class GunStageModeUI : GunUIBase {
 	void SetScrollView(int viewIndex) {
 		mCurrentView = LMath.Clamp(viewIndex, 0, ViewCount-1);
 		mStageList.localPosition = new Vector3(-mCurrentView * ViewWidth, 0, 0);
+		mBackground.localPosition = new Vector3(-mCurrentView * ViewWidth / 17f, 0, 0);
 		
 		this.FindChild("Arrow_L").SetActive(mCurrentView > 0);
 		this.FindChild("Arrow_R").SetActive(mCurrentView < ViewCount-1);
@@ -237,9 +238,10 @@ public class GunStageModeUI : GunUIBase {
 		var hitObj = this.FindChild("Hit");
 		hitObj.SetActive(true);
 		
-		// The touch is turned into a viewport point before InverseTransformPoint places the hit
-		// effect in this layer's space.
-		Vector2 uiClickPos = Gun.UIManager.UICamera.ScreenToViewportPoint(mTouchPos);
+		// The touch is turned into a world point of the UI camera before InverseTransformPoint
+		// places the hit effect in this layer's space.
+		var uiCamera = Gun.UIManager.UICamera;
+		Vector2 uiClickPos = uiCamera.ViewportToWorldPoint(uiCamera.ScreenToViewportPoint(mTouchPos));
 		Vector2 localClickPos = transform.InverseTransformPoint(uiClickPos);
 		var hitTm = hitObj.transform;
 		hitTm.localPosition = localClickPos;
