@@ -53,10 +53,11 @@ namespace IxriVo
 
         public void Do(float start, float end, float duration, System.Action<float> action, System.Action onFinish = null)
         {
-            // A zero or negative duration calls action and onFinish right away and leaves the
-            // earlier state untouched.
+            // A zero or negative duration stops any earlier tween and calls action and onFinish
+            // right away.
             if (duration <= 0.0f)
             {
+                mAction = null;
                 action(end);
                 if (onFinish != null) onFinish();
                 return;
@@ -82,12 +83,12 @@ namespace IxriVo
             mValue = LMath.Lerp(mStart, mEnd, val);
             mAction.Invoke(mValue);
 
-            // The action is cleared only after onFinish returns, so Finished is still false while
-            // onFinish runs; a Do inside onFinish is then overwritten by this null.
+            // The action is cleared before onFinish runs, so Finished is already true there and a
+            // Do inside onFinish starts the next tween.
             if (val == 1.0f)
             {
+                mAction = null;
                 if (mFinish != null) mFinish.Invoke();
-                mAction = null; // 태클의 여지가 있으니까 finish action이 끝나고 호출 상태를 주어라
             }
         }
 

@@ -210,6 +210,11 @@ namespace Game.Tests
             Assert.Equal(new[] { 1f, 4f }, seen);
             Assert.True(lerp.Finished);
             Assert.Equal(1, finished);
+            // A tween started from onFinish runs on.
+            lerp.Do(4f, 0f, 1f, seen.Add, () => lerp.Do(0f, 2f, 1f, seen.Add));
+            lerp.Tick(1f);
+            lerp.Tick(0.5f);
+            Assert.Equal(new[] { 1f, 4f, 0f, 1f }, seen);
 
             var vl = new LVectorLerp(LVector3.Zero, new LVector3(2f, 4f, 6f), 1f, (p, t) => { });
             Assert.False(vl.Tick(0.5f));
