@@ -159,13 +159,13 @@ namespace IxriVo
 		}
 
 
-		public void TakeMin(LVector3 m)
+		public void TakeMin(LVector2 m)
 		{
 			if (m.X < X) { X = m.X; }
 			if (m.Y < Y) { Y = m.Y; }
 		}
 
-		public void TakeMax(LVector3 m)
+		public void TakeMax(LVector2 m)
 		{
 			if (m.X > X) { X = m.X; }
 			if (m.Y > Y) { Y = m.Y; }

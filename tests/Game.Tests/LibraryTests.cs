@@ -160,6 +160,12 @@ namespace Game.Tests
             Assert.Equal(new LVector3(4f, 0f, 0f), LVector3.Lerp(LVector3.Zero, new LVector3(2f, 0f, 0f), 2f));
             Assert.Equal(new LVector3(2f, 6f, 12f), new LVector3(1f, 2f, 3f) * new LVector3(2f, 3f, 4f));
             Assert.Equal(new LVector2(1f, 0f), new LVector2(0f, 1f).Right);
+            var lo = new LVector2(1f, 5f);
+            var hi = lo;
+            lo.TakeMin(new LVector2(3f, 2f));
+            hi.TakeMax(new LVector2(3f, 2f));
+            Assert.Equal(new LVector2(1f, 2f), lo);
+            Assert.Equal(new LVector2(3f, 5f), hi);
             Assert.Equal(new LVector4(1f, 2f, 3f, 1f), new LVector4(2f, 4f, 6f, 2f).DivideByW());
             Assert.Equal(new LVector4(3f, 4f, 1f, 2f), new LVector4(new LVector2(1f, 2f), new LVector2(3f, 4f)).ZWXY);
 
