@@ -67,6 +67,7 @@ namespace IxriVo.Unity {
 
             MeshFilter mf = quadObj.AddComponent<MeshFilter>();
             mf.mesh = mesh;
+            mQuadMesh = mesh;
 
             mQuadRenderer = quadObj.AddComponent<MeshRenderer>();
             mQuadRenderer.shadowCastingMode = ShadowCastingMode.Off; 
@@ -338,6 +339,10 @@ namespace IxriVo.Unity {
                 }
             if (mQuadMaterial != null)
                 Object.Destroy(mQuadMaterial);
+            if (mQuadMesh != null)
+                Object.Destroy(mQuadMesh);
+            if (mCmdBuffer != null)
+                mCmdBuffer.Dispose();
 
             if(mQuadTm != null)
                 LExtenstion.Destroy(mQuadTm.gameObject);
@@ -345,6 +350,7 @@ namespace IxriVo.Unity {
 
         Transform mQuadTm;
         MeshRenderer mQuadRenderer;
+        Mesh mQuadMesh;
 
         Renderer[] mRenderList;
 
