@@ -64,9 +64,8 @@ namespace IxriVo.Unity
                 throw new System.Exception();
             }
             mPrefabDic[type] = new Prefab { PoolIndex = poolIndex, PrefabObj = prefabObj };
-            // Dictionary.Add throws on a duplicate key, so registering the same type twice fails
-            // here even though the line above would have overwritten the entry.
-            mPool.Add(type, new List<GameObject>());
+            // Registering a type again replaces its prefab and starts an empty pool for it.
+            mPool[type] = new List<GameObject>();
         } 
 
         public void SetPrefab(System.Enum type, GameObject prefabObj, int poolIndex = 0)

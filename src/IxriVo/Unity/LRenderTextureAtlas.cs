@@ -98,7 +98,7 @@ namespace IxriVo.Unity
         public Vector4 GetRegionUVTransform(int regionId)
         {
             if(!mRegions.ContainsKey(regionId))
-                throw new System.InvalidCastException();
+                throw new System.InvalidOperationException();
 
             return mRegions[regionId].UVTransform;
         }
