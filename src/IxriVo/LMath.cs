@@ -135,7 +135,7 @@ namespace IxriVo
             return dest;
         }
 
-        public const float PI = 3.1415925f;
+        public const float PI = 3.1415927f;
         public const float PI0_5 = PI * 0.5f;
         public static float DegToRad(float degree)
         {
