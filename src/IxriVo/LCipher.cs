@@ -84,7 +84,7 @@ namespace IxriVo
 
         public static object DecodeObject(byte[] crypted, Type type, byte[] key, bool compressed)
         {
-            byte[] bytes = Decrypt(crypted, key);
+            byte[] bytes = Decrypt((byte[])crypted.Clone(), key);
             byte[] buffer2 = !compressed ? bytes : LCompressor.Decompress(bytes);
             string text = Encoding.UTF8.GetString(buffer2);
             return LJson.FromJson(text, type);
