@@ -65,8 +65,8 @@ namespace IxriVo.Unity
                 Vector3 sphere_pos = s.Bone.TransformPoint(s.Offset);
                 Vector3 diff = sphere_pos - ray.origin;
                 float t0 = Vector3.Dot(ray.direction, diff);
-                // Squared distance from the bone to the line through the ray, compared with the
-                // squared radius so no square root is needed.
+                // Squared distance from the sphere centre to the line through the ray, compared with
+                // the squared radius so no square root is needed.
                 if(t0 >= 0 && (diff - t0 * ray.direction).sqrMagnitude < s.Radius * s.Radius)
                 {
                     return true;
