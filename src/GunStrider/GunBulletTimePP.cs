@@ -53,6 +53,12 @@ namespace GunStrider
             this.mPrevScene = new RenderTexture(w, h, 0, RenderTextureFormat.ARGB32);
         }
 
+        void OnDestroy()
+        {
+            Destroy(this.mPrevScene);
+            Destroy(this.mEffectInst);
+        }
+
         public void Open()
         {
             this.WaveRadius = 0;

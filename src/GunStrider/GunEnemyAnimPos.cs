@@ -91,11 +91,15 @@ namespace GunStrider
 
 		public void Shot()
 		{
+			if (this.mAnimEntry != null)
+				this.mAnimEntry.Clear();
 			this.mAnimEntry = new SimpleAnim(this, "shot");
 		}
 
 		public void Death()
 		{
+			if (this.mAnimEntry != null)
+				this.mAnimEntry.Clear();
 			this.mAnimEntry = new SimpleAnim(this, "dead");
 		}
 

@@ -74,6 +74,15 @@ namespace GunStrider
 
 				mMaterialPairs.Add(pair);
 			}
+
+			// The pairs of renderers no longer found take their material copies with them.
+			foreach (var pair in givenPairs.Values.Except(mMaterialPairs))
+			{
+				for (int i = 0; i < pair.Original.Length; ++i)
+					GameObject.Destroy(pair.Original[i]);
+				for (int i = 0; i < pair.Transparent.Length; ++i)
+					GameObject.Destroy(pair.Transparent[i]);
+			}
 		}
 
 		/// <summary>
