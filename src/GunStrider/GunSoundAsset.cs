@@ -57,6 +57,7 @@ namespace GunStrider
                 return;
 
             Stop();
+            mFadeAndStopping = false;
             var result = MasterAudio.PlaySound(mSound.Sound.name);
             if (result != null)
             {
@@ -78,8 +79,11 @@ namespace GunStrider
             Fade(duration, 0f);
             mFadeAndStopping = true;
 
+            // A Start meanwhile ends the fade, and the music it plays must go on.
+            var inst = mInst;
             mInst.DelayedCall(duration, () => {
-                mInst.Stop();
+                if (mFadeAndStopping)
+                    inst.Stop();
             });
         }
 
@@ -223,7 +227,7 @@ namespace GunStrider
         {
             if (Sound == null)
                 return;
-            MasterAudio.StopAllOfSound(Sound.name);
+            MasterAudio.StopAllOfSound(GetSoundName());
         }
 
         public class Instance

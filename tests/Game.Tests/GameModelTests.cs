@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DarkTonic.MasterAudio;
 using GunStrider;
 using IxriVo;
 using UnityEngine;
@@ -24,6 +25,48 @@ namespace Game.Tests
             Assert.Equal(1f, state.weight);
             Assert.Equal(0f, state.speed);
             Assert.Equal(0.25f, state.normalizedTime);
+        }
+
+        static DynamicSoundGroup SoundGroup(Transform sounds, string name)
+        {
+            var group = new GameObject(name).AddComponent<DynamicSoundGroup>();
+            group.transform.SetParent(sounds, false);
+            var variation = new GameObject(name + "_1");
+            variation.transform.SetParent(group.transform, false);
+            variation.AddComponent<SoundGroupVariation>();
+            variation.AddComponent<AudioSource>().clip = new AudioClip { length = 10f };
+            return group;
+        }
+
+        [Fact]
+        public void FadedMusicStartedAgainPlaysOnAndABulletSoundStopsWhereItPlays()
+        {
+            Host.Reset();
+            Gun.LocalData = new GunLocalData();
+            var sounds = new GameObject("Sounds").AddComponent<DynamicSoundGroupCreator>().transform;
+            var bgm = new BgmAudio(new GunAudioAsset { Sound = SoundGroup(sounds, "Bgm") });
+            bgm.Start();
+            bgm.FadeAndStop(1f);
+            Host.RunSeconds(0.5f);
+            bgm.Start();
+            Host.RunSeconds(1f);
+            Assert.True(bgm.IsPlaying);
+            Assert.False(bgm.Fading);
+
+            var shot = new GunAudioAsset { Sound = SoundGroup(sounds, "Shot") };
+            shot.Sound.BulletSound = SoundGroup(sounds, "Shot_Bullet");
+            GunSound.UseBulletSound = true;
+            try
+            {
+                GunAudioAsset.Instance inst;
+                shot.Play(out inst);
+                shot.Stop();
+                Assert.False(inst.IsPlaying);
+            }
+            finally
+            {
+                GunSound.UseBulletSound = false;
+            }
         }
 
         [Fact]
