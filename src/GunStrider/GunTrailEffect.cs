@@ -203,8 +203,8 @@ namespace GunStrider
                     tris[idx++] = idx2;
                     tris[idx++] = idx2;
 
-                    tris[idx++] = idx1_1;
                     tris[idx++] = idx2_1;
+                    tris[idx++] = idx1_1;
                 }
             }
 
@@ -270,6 +270,8 @@ namespace GunStrider
         public void Clear()
         {
             this.mControls.Clear();
+            this.mTotalDist = 0;
+            mControls.Add(GetCurrentControl());
         }
 
         public void Interpolate(float currRot, float destRot)

@@ -70,6 +70,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TrailTrianglesWindAlikeAndATrailGoesOnAfterClear()
+        {
+            Host.Reset();
+            var go = new GameObject("Trail");
+            go.SetActive(false);
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            var trail = go.AddComponent<GunTrailEffect>();
+            trail.Sources = new[] { new GameObject("Tip").transform, new GameObject("Base").transform };
+            trail.Sources[1].position = Vector3.up;
+            go.SetActive(true);
+            for (int i = 1; i <= 3; ++i)
+            {
+                trail.Sources[0].position = new Vector3(i * 0.5f, 0, 0);
+                Host.Step();
+            }
+
+            // Triangles wound alike run each shared edge in opposite directions, so no directed
+            // edge comes twice.
+            var tris = go.GetComponent<MeshFilter>().mesh.triangles;
+            Assert.NotEmpty(tris);
+            var edges = new HashSet<(int, int)>();
+            for (int t = 0; t < tris.Length; t += 3)
+            {
+                for (int e = 0; e < 3; ++e)
+                    Assert.True(edges.Add((tris[t + e], tris[t + (e + 1) % 3])));
+            }
+
+            trail.Clear();
+            Host.Step();
+            Assert.Null(Host.LastException);
+        }
+
+        [Fact]
         public void GradeCountsClearNoCivilianAndNoMiss()
         {
             Assert.Equal(0, default(StageRecord).GetGrade());
