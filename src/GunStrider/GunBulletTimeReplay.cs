@@ -234,8 +234,8 @@ namespace GunStrider
             }
 
             // Inserted actions fall between existing ones, and the replay loop depends on
-            // ascending time order.
-            mBulletActions.Sort((x, y) => x.Time.CompareTo(y.Time));
+            // ascending time order; actions of the same time keep their recorded order.
+            mBulletActions = mBulletActions.OrderBy(x => x.Time).ToList();
         }
 
         /// <summary>

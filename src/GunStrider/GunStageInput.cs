@@ -93,7 +93,7 @@ namespace GunStrider
                 {
                     OnTouchDown(touchInfo);
                 }
-                else if (touch.phase == TouchPhase.Ended)
+                else if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
                 {
                     OnTouchUp(touchInfo);
                 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
 using GunStrider;
 using IxriVo;
@@ -101,6 +102,61 @@ namespace Game.Tests
             trail.Clear();
             Host.Step();
             Assert.Null(Host.LastException);
+        }
+
+        [Fact]
+        public void ACanceledTouchEndsAHoldAndTheReplayKeepsTheRecordedOrder()
+        {
+            using (var game = new TestGame())
+            {
+                game.Do("wait 5");
+                for (var f = LocalBitFlags.Guide_EnemyAppear; f <= LocalBitFlags.Guide_EnemyKill; ++f)
+                    f.Set();
+                game.Do("tap NGUI/Layers/MainUI(Clone)/Button/StoryMode");
+                game.Do("wait 2");
+                game.Do("tap NGUI/Layers/StoryMode(Clone)/StageList/Stage_Easy/Stage_Button_01/Background");
+                game.Do("wait 6");
+                var m = Regex.Match(game.Do("show Stage"), @"PlayerTouchBox\(Clone\) @ (-?\d+) (-?\d+)");
+                var player = new Vector2(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
+                Gun.Stage.BulletTime.RefillGauge();
+
+                // An interrupted touch no longer holds the player, so no bullet time starts ...
+                Host.FeedTouch(player, Vector2.zero, TouchPhase.Began);
+                Host.FeedTouch(player, Vector2.zero, TouchPhase.Canceled);
+                game.Do("wait 1");
+                Assert.Equal(BulletStep.InGame, Gun.Stage.BulletTime.Step);
+                // ... as a held one does.
+                Host.Touch(player, 1f);
+                var bullet = Gun.Stage.BulletTime;
+                Assert.Equal(BulletStep.Bullet, bullet.Step);
+
+                // In one frame an enemy in a free slot dies and another spawns there, among more
+                // actions of that time: the replay keeps that order, so the first dies and the
+                // second goes when the replay ends.
+                int slot = 0;
+                while (Gun.Stage.SpawnList.GetSpawnedNpc(slot) != null)
+                    ++slot;
+                var enemies = new[] { new GunGameData.EnemyDataT(), new GunGameData.EnemyDataT() };
+                bullet.AddBulletAction(new SpawnBulletAction { EnemyData = enemies[0], Index = slot });
+                Host.Step();
+                bullet.AddBulletAction(new DespawnBulletAction { Index = slot });
+                bullet.AddBulletAction(new SpawnBulletAction { EnemyData = enemies[1], Index = slot });
+                for (int i = 0; i < 20; ++i)
+                    bullet.AddBulletAction(new BulletAction());
+                var invincible = typeof(Gun).Assembly.GetType("GunStrider.GunDevCommand").GetProperty("Invincible");
+                invincible.SetValue(null, true);
+                try
+                {
+                    game.Do("wait 8");
+                }
+                finally
+                {
+                    invincible.SetValue(null, false);
+                }
+                Assert.Equal(BulletStep.InGame, bullet.Step);
+                Assert.DoesNotContain(GunSceneData.NpcContainer.GetComponentsInChildren<GunEnemy>(),
+                    e => System.Array.IndexOf(enemies, e.Data) >= 0);
+            }
         }
 
         [Fact]
