@@ -75,8 +75,8 @@ namespace GunStrider
 				mMaterialPairs.Add(pair);
 			}
 
-			// The pairs of renderers no longer found take their material copies with them.
-			foreach (var pair in givenPairs.Values.Except(mMaterialPairs))
+			// The pairs of destroyed renderers take their material copies with them.
+			foreach (var pair in givenPairs.Values.Except(mMaterialPairs).Where(x => x.Renderer == null))
 			{
 				for (int i = 0; i < pair.Original.Length; ++i)
 					GameObject.Destroy(pair.Original[i]);
