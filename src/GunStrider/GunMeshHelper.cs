@@ -76,7 +76,7 @@ namespace GunStrider
 			}
 
 			// The pairs of destroyed renderers take their material copies with them.
-			foreach (var pair in givenPairs.Values.Except(mMaterialPairs).Where(x => x.Renderer == null))
+			foreach (var pair in givenPairs.Values.Where(x => x.Renderer == null))
 			{
 				for (int i = 0; i < pair.Original.Length; ++i)
 					GameObject.Destroy(pair.Original[i]);

@@ -80,10 +80,9 @@ namespace GunStrider
             mFadeAndStopping = true;
 
             // A Start meanwhile ends the fade, and the music it plays must go on.
-            var inst = mInst;
             mInst.DelayedCall(duration, () => {
                 if (mFadeAndStopping)
-                    inst.Stop();
+                    mInst.Stop();
             });
         }
 
