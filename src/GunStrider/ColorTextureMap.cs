@@ -39,10 +39,10 @@ namespace GunStrider
 		/// </summary>
 		public ColorTextureMap(Material material)
 		{
-			var clone = (Texture2D)material.mainTexture;
-			Color32[] pixels = clone.GetPixels32();
+			var source = (Texture2D)material.mainTexture;
+			Color32[] pixels = source.GetPixels32();
 			
-			mTexture = new Texture2D(clone.width, clone.height, TextureFormat.ARGB32, false);
+			mTexture = new Texture2D(source.width, source.height, TextureFormat.ARGB32, false);
 			mTexture.filterMode = FilterMode.Point;
 			mTexture.wrapMode = TextureWrapMode.Clamp;
 			
