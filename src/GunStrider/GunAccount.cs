@@ -82,11 +82,11 @@ namespace GunStrider
 
             foreach (var userAchievement in account.Achievements)
             {
-                int v1Id = userAchievement.Key;
+                int achieveId = userAchievement.Key;
                 AchievementStepInfo stepInfo = new AchievementStepInfo(userAchievement.Value);
                 int completedStep = stepInfo.CompletedStep;
 
-                var achieveSteps = idToSteps[v1Id];
+                var achieveSteps = idToSteps[achieveId];
                 // Steps are 1-based and the list is 0-based, so step n is element n-1. Steps
                 // without a store id are skipped.
                 for (int step = 1; step <= completedStep; step++)
