@@ -176,7 +176,7 @@ namespace GunStrider
 		{
 			Color gray  = new Color32(172, 172, 172, 255);
 			Color green = Color.green;
-			Color white = new Color32(230, 148, 25, 255);
+			Color orange = new Color32(230, 148, 25, 255);
 
 			var allSteps = mIdToSteps[achieveId];
 
@@ -218,7 +218,7 @@ namespace GunStrider
 			LExtenstion.FindChild<UISprite>(itemObj, "Gauge/Normal").fillAmount = achieveProgress;
 
 			string progressText = string.Format("({0}/{1})", progress.Current, progress.Required);
-			SetLabel(itemObj, "Info/Count", progressText, hasRewardToGet ? green : (cleared ? gray : white));
+			SetLabel(itemObj, "Info/Count", progressText, hasRewardToGet ? green : (cleared ? gray : orange));
 
 			//// Reward Type
 			SetReward(itemObj, rewardStep ?? progressStep ?? displayStep);
@@ -339,7 +339,7 @@ namespace GunStrider
 		private void OnBackgroundDrag(Vector2 delta)
 		{
 			// Scales screen pixels to the 1280-wide layout so drag distance matches page units.
-			float dx = delta.x * 1280/Screen.width;
+			float dx = delta.x * ViewWidth/Screen.width;
 			
 			float pos = mAhievementList.localPosition.x + dx;
 			mAhievementList.localPosition = new Vector3(pos, 0, 0);
@@ -352,8 +352,8 @@ namespace GunStrider
 			int threshold = 150;
 			// Dragging more than 150 units left goes to the next page, and more than 150 right to
 			// the previous one. Anything shorter snaps back.
-			int dt = (delta < -threshold) ? 1 : (delta > threshold) ? -1 : 0;
-			OnScrollViewButton(dt);
+			int dx = (delta < -threshold) ? 1 : (delta > threshold) ? -1 : 0;
+			OnScrollViewButton(dx);
 		}
 		#endregion
 	}
