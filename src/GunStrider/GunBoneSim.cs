@@ -109,7 +109,7 @@ namespace GunStrider
                 Vector3 springForce = delta * LMath.Lerp(10.0f, 500.0f, Stiffness);
                 float damping = LMath.Saturate(Damping - DampingFalloff * (depth - 1));
                 float zeroTime = LMath.Lerp(0.0f, 10.0f, damping);
-                Vector3 result = bone.Pos + ((bone.Pos - bone.PrevPos) * (1.0f - LMath.Saturate(zeroTime * (float)dt))) + (springForce * (dt * dt));
+                Vector3 result = bone.Pos + ((bone.Pos - bone.PrevPos) * (1.0f - LMath.Saturate(zeroTime * dt))) + (springForce * (dt * dt));
 
                 bone.PrevPos = bone.Pos;
                 bone.Pos = result;
