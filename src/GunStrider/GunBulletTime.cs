@@ -125,7 +125,7 @@ namespace GunStrider
             --mRemainCount;
 
             // The enemies already on the field are the replay's first spawns.
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < GunSpawnList.MaxCount; ++i)
             {
                 var enemy = mStage.SpawnList.GetSpawnedNpc(i) as GunEnemy;
                 if (enemy != null)
