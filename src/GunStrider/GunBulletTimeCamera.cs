@@ -54,9 +54,9 @@ namespace GunStrider
 
             for ( int i = 1; i < anim.Length; ++i )
             {
-                var animState_ = animComp.PlayQueued(anim[i]);
-                animState_.speed = speed;
-                animState_.normalizedTime = speed > 0 ? 0f : 1f;
+                var queuedState = animComp.PlayQueued(anim[i]);
+                queuedState.speed = speed;
+                queuedState.normalizedTime = speed > 0 ? 0f : 1f;
             }
         }
 
