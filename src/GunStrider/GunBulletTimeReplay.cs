@@ -80,7 +80,7 @@ namespace GunStrider
             mPostProcess = postProcess;
             // Six slots hold replay enemies, indexed by the spawn action's Index. Each slot is set
             // on spawn and cleared on despawn.
-            mReplaySpawnList = new GunEnemy[6];
+            mReplaySpawnList = new GunEnemy[GunSpawnList.MaxCount];
 
             // Retiming has to happen before the extra actions are added, because those actions
             // take their times from the retimed shots.
@@ -149,7 +149,7 @@ namespace GunStrider
             var times = new List<float>(shotCount);
             // For example, a 3 s bullet-time duration with 10 shots gives 0.3 s per shot, clamped
             // to the range 0.2 to 0.5 s.
-            var defaultInterval = Gun.PlayerStat.bulletTimeDuration.Value / (float)shotCount;
+            var defaultInterval = Gun.PlayerStat.bulletTimeDuration.Value / shotCount;
             defaultInterval = defaultInterval.Clamp(0.2f, 0.5f);
             for ( int i = 0; i < shotCount; ++i )
             {
@@ -196,20 +196,20 @@ namespace GunStrider
         /// </summary>
         void DistributeShotTime(List<float> shotTimes)
         {
-            var prevData = -1;
+            var prevActionIndex = -1;
             var prevShotTime = 0f;
             var prevReplayTime = ReplayPreDelay;
 
             for (int i = 0; i < mShots.Count; ++i)
             {
-                var data = mShots[i].ActionIndex;
-                var shotTime = mBulletActions[data].Time;
+                var actionIndex = mShots[i].ActionIndex;
+                var shotTime = mBulletActions[actionIndex].Time;
                 var replayTime = shotTimes[i];
-                for (int j = prevData + 1; j <= data; ++j)
+                for (int j = prevActionIndex + 1; j <= actionIndex; ++j)
                 {
                     mBulletActions[j].Time = LMath.RatioToValue( mBulletActions[j].Time, prevShotTime, shotTime, prevReplayTime, replayTime);
                 }
-                prevData = data;
+                prevActionIndex = actionIndex;
                 prevShotTime = shotTime;
                 prevReplayTime = replayTime;
             }
@@ -250,11 +250,11 @@ namespace GunStrider
                 if (mBulletActions[i] is PlayerAnimBulletAction)
                     return -1;
 
-                var spawnAction = mBulletActions[i] as DespawnBulletAction;
-                if (spawnAction != null)
+                var despawnAction = mBulletActions[i] as DespawnBulletAction;
+                if (despawnAction != null)
                 {
-                    if (!spawnAction.DespawnAfterShot)
-                        return spawnAction.Index;
+                    if (!despawnAction.DespawnAfterShot)
+                        return despawnAction.Index;
                 }
             }
             return -1;
@@ -317,12 +317,12 @@ namespace GunStrider
             }
             else if (actionData is DespawnBulletAction)
             {
-                var spawnAction = (DespawnBulletAction)actionData;
-                var enemy = mReplaySpawnList[spawnAction.Index];
+                var despawnAction = (DespawnBulletAction)actionData;
+                var enemy = mReplaySpawnList[despawnAction.Index];
                 if (enemy != null)
                 {
-                    enemy.DespawnOnBulletReplay(spawnAction.DespawnAfterShot);
-                    mReplaySpawnList[spawnAction.Index] = null;
+                    enemy.DespawnOnBulletReplay(despawnAction.DespawnAfterShot);
+                    mReplaySpawnList[despawnAction.Index] = null;
                 }
             }
             else if (actionData is PlayerAnimBulletAction)
