@@ -204,7 +204,7 @@ namespace GunStrider
 				const float radius = 33.0f;
 				// The flame sits on the ring at the current fill edge, radius 33, starting at the
 				// top (sin 0, cos 1) and moving by angle.
-				float angle = ratio * 3.1415927f * 2.0f;
+				float angle = ratio * LMath.PI * 2.0f;
 				mFlame.localPosition = new Vector3(radius*LMath.Sin(angle), radius*LMath.Cos(angle), 0);
 				mFlame.localRotation = Quaternion.Euler(0, 0, LRandom.RandFloat(0.0f, 360.0f));
 				// The flame's scale pulses between 0.8 and 1.2 as the time counts down.
