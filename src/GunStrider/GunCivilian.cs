@@ -34,13 +34,13 @@ namespace GunStrider
 		/// </summary>
 		public static GunCivilian Acquire(GunGameData.NpcDataT civilianData)
 		{
-			var civilianObj = Gun.ObjectPool.Acquire(GetEnemyPoolType(civilianData));
+			var civilianObj = Gun.ObjectPool.Acquire(GetCivilianPoolType(civilianData));
 			var civilian = civilianObj.GetComponent<GunCivilian>();
 			civilian.mCivilianData = civilianData;
 			return civilian;
 		}
 
-		static GunObjectPool.Type GetEnemyPoolType(GunGameData.NpcDataT civilianData)
+		static GunObjectPool.Type GetCivilianPoolType(GunGameData.NpcDataT civilianData)
 		{
 			switch (civilianData.id)
 			{
@@ -190,12 +190,12 @@ namespace GunStrider
 			}
 			
 			// Any positive attack kills a bystander, whatever its health.
-			bool OnDamage = atk > 0;
-			if (OnDamage)
+			bool killed = atk > 0;
+			if (killed)
 			{
 				StartCoroutine(Death(exemptibleShot));
 			}
-			return OnDamage;
+			return killed;
 		}
 
 		IEnumerator Death(bool exemptibleShot)
