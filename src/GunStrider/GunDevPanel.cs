@@ -63,7 +63,7 @@ namespace GunStrider
             {
                 C_Dev req = new C_Dev { Command = "AuthDev", IntArg = int.Parse(code) };
                 Gun.ServerComm.Send<S_Dev>("Dev", req,
-                    (retpkt, ud) => SetActive((retpkt.Result == 123)));
+                    (retpkt, ud) => SetActive(retpkt.Result == 123));
             }
         }
 
@@ -136,18 +136,18 @@ namespace GunStrider
 			var panelTm = panel.transform;
 			// The first child serves as a template and is kept hidden; each button is a copy of
 			// it.
-			var copy = panelTm.GetChild(0).gameObject;
-			copy.SetActive(false);
+			var template = panelTm.GetChild(0).gameObject;
+			template.SetActive(false);
 
 			int n = 0;
 			foreach (var cmd in list.Where(m => m.Method != null))
-				CreateButton(panelTm, copy, cmd, n++);
+				CreateButton(panelTm, template, cmd, n++);
 			// Moves toggles to the start of a fresh row, with one blank row after the methods; for
 			// example 7 methods give (3+1)*3 = 12.
 			n = ((n + PanelColumn - 1) / PanelColumn + 1) * PanelColumn;
 
             foreach (var cmd in list.Where(m => m.Property != null))
-                CreateButton(panelTm, copy, cmd, n++);
+                CreateButton(panelTm, template, cmd, n++);
 		}
 
 		private void CreateButton(Transform parent, GameObject prefab, Command data, int index)
@@ -156,7 +156,7 @@ namespace GunStrider
 			// index 4 sits at (450, -110).
 			float x = (index % PanelColumn) * ButtonWidth + 150;
 			float y = -40 - (index / PanelColumn) * 70;
-			var uiCmdGO = (GameObject)Instantiate(prefab, new Vector3(x, y), Quaternion.identity);
+			var uiCmdGO = Instantiate(prefab, new Vector3(x, y), Quaternion.identity);
 			uiCmdGO.SetActive(true);
 			uiCmdGO.transform.SetParent(parent, false);
 			GunUIBase.SetLabel(uiCmdGO, "Label", data.Name);
@@ -417,7 +417,7 @@ namespace GunStrider
         }
 
 		[DevCommand("이름변경 쿨리셋")]
-		public static void ResetRenamCool()
+		public static void ResetRenameCool()
 		{
             SendDev("ResetRenameCool");
 		}
@@ -431,7 +431,7 @@ namespace GunStrider
 		}
 
 		[DevCommand("푸시IdEmpty")]
-		public static void SendPushNotification()
+		public static void ClearPushId()
 		{
             Gun.Account.PushId = null;
             GunLobbyJob.RegisterPushId();
