@@ -176,7 +176,7 @@ namespace GunStrider
                 var cs = mCollision.Spheres;
                 for (var i = 0; i < cs.Length; i++)
                 {
-                    mCollisionCache[i].Center = (LVector3)cs[i].Bone.TransformPoint(cs[i].Offset);
+                    mCollisionCache[i].Center = cs[i].Bone.TransformPoint(cs[i].Offset);
                     mCollisionCache[i].Radius = cs[i].Radius * mScale;
                 }
             }
@@ -191,10 +191,10 @@ namespace GunStrider
 
         void GetFrameAxis()
         {
-            this.mPivot = (LVector3)BaseBone.TransformPoint(Offset);
-            this.mRight = (LVector3)BaseBone.forward;
+            this.mPivot = BaseBone.TransformPoint(Offset);
+            this.mRight = BaseBone.forward;
             // The scarf's rest direction is horizontal and perpendicular to the bone's forward.
-            this.mForward = mRight.Cross((LVector3)Vector3.up).Normal;
+            this.mForward = mRight.Cross(Vector3.up).Normal;
         }
 
         public void SetTimeRate(float timeRate)
@@ -224,7 +224,7 @@ namespace GunStrider
                 dt -= subDt;
             }
 
-            HandleVibrarion();
+            HandleVibration();
         }
 
         void ApplyPhysics(float dt)
@@ -328,7 +328,7 @@ namespace GunStrider
             }
         }
 
-        void HandleVibrarion()
+        void HandleVibration()
         {
             for (var i = 1; i < MufflerLength; i++)
             {
@@ -356,7 +356,7 @@ namespace GunStrider
 
             // The side vertices are pushed slightly backward, by an eighth of the width, giving
             // the ribbon a shallow V shape.
-            var oldPivot = (Vector3)(-mForward * Width * mScale / 8f);
+            var sideOffset = (Vector3)(-mForward * Width * mScale / 8f);
             for (var i = 1; i < MufflerLength; i++)
             {
                 // Smooths the side vectors along the chain to soften twisting.
@@ -366,9 +366,9 @@ namespace GunStrider
             {
                 var pos = (Vector3)mPos[i];
                 var side = (Vector3)mSide[i];
-                verts[idx++] = pos - side + oldPivot;
+                verts[idx++] = pos - side + sideOffset;
                 verts[idx++] = pos;
-                verts[idx++] = pos + side + oldPivot;
+                verts[idx++] = pos + side + sideOffset;
             }
             mesh.vertices = verts;
 
@@ -380,7 +380,7 @@ namespace GunStrider
             var ret = new Vector3[MufflerLength];
             for (var i = 0; i < MufflerLength; i++)
             {
-                ret[i] = (Vector3)mPos[i];
+                ret[i] = mPos[i];
             }
             return ret;
         }
