@@ -21,24 +21,24 @@ namespace GunStrider
 			public PartsList(GunEnemy parent, GameObject[] parts)
 			{
 				this.mParent = parent;
-				var array = new List<GameObject>();
+				var group = new List<GameObject>();
 				for (var i = 0; i < parts.Length; ++i)
 				{
 					if (parts[i] == null)
 					{
-						if (array.Count > 0)
+						if (group.Count > 0)
 						{
-							this.mParts.Add(array);
-							array = new List<GameObject>();
+							this.mParts.Add(group);
+							group = new List<GameObject>();
 						}
 						continue;
 					}
 					parts[i].SetActive(true);
-					array.Add(parts[i]);
+					group.Add(parts[i]);
 				}
-				if (array.Count > 0)
+				if (group.Count > 0)
 				{
-					this.mParts.Add(array);
+					this.mParts.Add(group);
 				}
 				// The extra unit keeps the last group from breaking off before HP is gone; with 3
 				// groups the thresholds are about 0.26, 0.51 and 0.76.
@@ -62,24 +62,24 @@ namespace GunStrider
 				{
 					return;
 				}
-				var array = new List<GameObject>();
+				var brokenParts = new List<GameObject>();
 				// Walks backwards so RemoveAt leaves lower indices valid, and one large hit can
 				// remove several groups.
 				for (var i = this.mParts.Count - 1; i >= 0; --i)
 				{
-					var num = 0.01f + (float)(i + 1) / this.mTotalUnit;
-					if (hpRatio < num)
+					var threshold = 0.01f + (float)(i + 1) / this.mTotalUnit;
+					if (hpRatio < threshold)
 					{
-						array.AddRange(this.mParts[i]);
+						brokenParts.AddRange(this.mParts[i]);
 						this.mParts.RemoveAt(i);
 					}
 				}
-				for (var j = 0; j < array.Count; ++j)
+				for (var j = 0; j < brokenParts.Count; ++j)
 				{
 					// The flying copy is spawned from the part before it is hidden, since its
 					// skinned mesh is baked at its current pose.
-					GunEnemyDestroyedPart.Play(this.mParent, array[j]);
-					array[j].SetActive(false);
+					GunEnemyDestroyedPart.Play(this.mParent, brokenParts[j]);
+					brokenParts[j].SetActive(false);
 				}
 			}
 		}
@@ -139,8 +139,8 @@ namespace GunStrider
 			var heightCurve = Gun.Assets.PartDestoryHeight;
 			var alphaCurve = Gun.Assets.DespawnAlpha;
 			var rot = this.mTm.localEulerAngles;
-			var dist = LRandom.RandFloat(0.8f, 1.2f);
-			this.FloatLerp(0f, 1f, 0.5f, f =>
+			var dist = LRandom.RandFloat(Dist - DistVar, Dist + DistVar);
+			this.FloatLerp(0f, 1f, Duration, f =>
 			{
 				// The part flies back or forward along a horizontal direction chosen at random,
 				// and its height follows the curve scaled from the start height.
@@ -148,7 +148,7 @@ namespace GunStrider
 				var newPos = startPos - dir * backFactor;
 				newPos.y = height * heightCurve.Evaluate(f);
 				this.mTm.position = newPos;
-				rot.x = -720f * LMath.Pow(f, DistVar);
+				rot.x = -720f * LMath.Pow(f, 0.2f);
 				this.mTm.localEulerAngles = rot;
 				this.mMat.SetFloat(LUnityConst.Property_Alpha, alphaCurve.Evaluate(f));
 			},
