@@ -66,11 +66,11 @@ namespace GunStrider
 			{
 				var unit = Gun.ObjectPool.Acquire(GunObjectPool.Type.UI_HpGaugeUnit, this.mGaugeParent);
 				var unitTm = unit.transform;
-				var label = unit.GetComponent<UISprite>();
-				unitTm.localPosition = new Vector3((float)i * w, 0, 0);
-				label.width = wI;
-				label.color = PickColor(i, max, mUnitColor);
-				this.mGaugeUnits.Add(label);
+				var sprite = unit.GetComponent<UISprite>();
+				unitTm.localPosition = new Vector3(i * w, 0, 0);
+				sprite.width = wI;
+				sprite.color = PickColor(i, max, mUnitColor);
+				this.mGaugeUnits.Add(sprite);
 			}
 			this.SetHp(max, atk);
 		}
