@@ -159,9 +159,9 @@ namespace GunStrider
 				() => this.mTimeRate);
 		}
 
-		public void SetTimeRate(float f, float muzzleRate)
+		public void SetTimeRate(float timeRate, float muzzleRate)
 		{
-			this.mTimeRate = f;
+			this.mTimeRate = timeRate;
 			this.mMuzzleRate = muzzleRate;
 		}
 
