@@ -40,7 +40,7 @@ namespace GunStrider
 
 		private static Transform[] CreatePool()
 		{
-			var scenePool = new GameObject("GameObjectPool").transform;;
+			var scenePool = new GameObject("GameObjectPool").transform;
 			var uiPool = new GameObject("UIObjectPool").transform;
 			var uiParent = GameObject.Find("NGUI").GetComponent<Transform>();
 			uiPool.SetParent(uiParent, false);
