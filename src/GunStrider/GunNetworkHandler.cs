@@ -17,13 +17,13 @@ namespace GunStrider
             {
                 //일반에러 - 팝업으로 에러코드 보여줌
                 case -997:
-                case -1000:
+                case (int)ResponseError.ERR_UNKNOWN:
                     GunPopupUI.MsgBox(Gun.String.Get("System_GenericFailure", new LStringParam("errorCode", error)), followAction);
                     return true;
 
                 //네트워크 에러 - 팝업으로 알리고 follow
-                case -998:
-                case -999:
+                case (int)ResponseError.ERR_DATASERVER_CONNCETFAIL:
+                case (int)ResponseError.ERR_NOCONNECT_INTERNET:
                     GunPopupUI.MsgBox(Gun.String.Get("System_Network"), followAction);
                     return true;
                 // With askRetry the user gets a yes/no retry prompt and followAction is not passed
