@@ -180,7 +180,7 @@ namespace GunStrider
         void SetRankingIndex()
         {
             // A rank of zero or below means unranked and shows as "-".
-            var player = GunRankingModeUI.MyRankType;
+            var rankType = GunRankingModeUI.MyRankType;
             var friend = GunRankingModeUI.MyFriendRank;
             var global = GunRankingModeUI.MyGlobalRank;
 
@@ -191,7 +191,7 @@ namespace GunStrider
             var radio = new GunRadioUI(rankingGo, "Effect_Normal", "Effect_Hard");
             // The rank type is converted to a zero-based index for the radio (Effect_Normal,
             // Effect_Hard); this assumes the enum starts at 1.
-            radio.Change((int)player - 1);
+            radio.Change((int)rankType - 1);
         }
 
         void Update()
