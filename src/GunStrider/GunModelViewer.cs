@@ -320,9 +320,9 @@ namespace GunStrider
         /// </summary>
         void SlideMesh(bool fadeOut, int dir, MonoBehaviour comp, GunMeshHelper meshHelper = null)
         {
-            float start = 200.0f;
-            float startX = !fadeOut ? -start * dir : 0;
-            float endX = startX + (start * dir);
+            float distance = 200.0f;
+            float startX = !fadeOut ? -distance * dir : 0;
+            float endX = startX + (distance * dir);
             var tm = comp.GetComponent<Transform>();
             var pos = tm.localPosition;
 
@@ -361,7 +361,7 @@ namespace GunStrider
             if (mOnChangeModel != null)
             {
                 Gun.Assets.UISound1.Play();
-                var id = (string)null;
+                string id = null;
                 if (mPlayerList != null)
                 {
                     // Outside the list the callback still runs, with a null id.
@@ -464,8 +464,8 @@ namespace GunStrider
             mTm.localScale = scale;
 
             // 모델과 Drop Shadow 모두 배경 밝기를 어둡게 조정
-            var inside = LMath.Lerp(0.7f, 1.0f, ratio);
-            mPlayer.MeshHelper.SetColor(new Color(inside, inside, inside));
+            var brightness = LMath.Lerp(0.7f, 1.0f, ratio);
+            mPlayer.MeshHelper.SetColor(new Color(brightness, brightness, brightness));
 
             // Beyond 0.23 of the viewport width from center the mesh is turned off completely.
             bool activeMesh = (dist < 0.23f);
