@@ -13,7 +13,7 @@ namespace GunStrider
         // Constants
         const float LogoDuration = 2.0f;
 
-        // Data Ememvers
+        // Data Members
         float mStartTime;
         bool mLoginFinished;
 
