@@ -174,11 +174,11 @@ namespace GunStrider
 
             // Freezes the outgoing clip on its last frame so the cross-fade to idle starts from
             // the end pose instead of restarting it.
-            var idleState = mAnimState;
-            idleState.enabled = true;
-            idleState.weight = 1.0f;
-            idleState.normalizedSpeed = 0.0f;
-            idleState.normalizedTime = 0.999f;
+            var outgoingState = mAnimState;
+            outgoingState.enabled = true;
+            outgoingState.weight = 1.0f;
+            outgoingState.normalizedSpeed = 0.0f;
+            outgoingState.normalizedTime = 0.999f;
 
             mAnim.CrossFade( "idle", 0.2f );
         }
@@ -439,7 +439,7 @@ namespace GunStrider
                 mPlayer.AttachedGun.GetRightGun().EnqueMuzzleEffect( delay, hidePrev );
             }
 
-            if( hand == ( int )3 )
+            if( hand == 3 )
             {
                 mPlayer.AttachedGun.GetSkillGun().EnqueMuzzleEffect( delay, hidePrev );
             }
@@ -623,13 +623,13 @@ namespace GunStrider
                         var name = tokens[0];
                         var direction = tokens[1].ToLower();
                         // Any unrecognised direction word falls back to left (0).
-                        var left = ( direction == "left" ) ? 0 : ( direction == "right" ) ? 1 : ( direction == "both" ) ? 2 : ( direction == "skill" ) ? 3 : 0;
+                        var hand = ( direction == "left" ) ? 0 : ( direction == "right" ) ? 1 : ( direction == "both" ) ? 2 : ( direction == "skill" ) ? 3 : 0;
                         // Throws on a non-numeric delay; lines with fewer than three tokens are
                         // skipped.
                         var delay = int.Parse( tokens[2] );
                         // Packs the hand code into bits 16 and up and the frame delay into the low
                         // 16 bits. Example: "both" with delay 9 gives (2<<16)|9.
-                        mMuzzleDir[name] = ( left << 16 ) | delay;
+                        mMuzzleDir[name] = ( hand << 16 ) | delay;
                     }
                 }
             }
@@ -648,7 +648,7 @@ namespace GunStrider
                 hand = info >> 16;
                 var delay = info & 0xFFFF;
                 // The delay is stored in frames at 30 fps. Example: 9 frames gives 0.3 s.
-                return ( float )delay / 30.0f;
+                return delay / 30.0f;
             }
         }
     }
