@@ -222,10 +222,10 @@ namespace GunStrider
             var info = this.gameObject.FindChild("Notification_Receive");
             var radio = new GunRadioUI(info, "Icon/Gold_Icon", "Icon/NotGold_Icon");
             // Gold uses the first icon, and every other reward type shares the second.
-            var icon = radio.Change((int)rewardType == 0 ? 0 : 1);
+            var icon = radio.Change(rewardType == RewardType.Gold ? 0 : 1);
 
             // An unmatched type leaves langId null, so the labels keep their current text.
-            string text = "Unknown", icon2 = null, langId = null;
+            string text = "Unknown", iconSprite = null, langId = null;
 
             switch (rewardType)
             {
@@ -240,7 +240,7 @@ namespace GunStrider
                     text = Gun.String.BackgroundName(value);
                     // For example, "BG_Forest" becomes "Background_Forest". Every "BG_" in the
                     // string is replaced.
-                    icon2 = value.Replace("BG_", "Background_");
+                    iconSprite = value.Replace("BG_", "Background_");
                     break;
 
                 case RewardType.Shop:
@@ -248,12 +248,12 @@ namespace GunStrider
                     // "Popup_Reward_Shop_X_Desc".
                     langId = "Shop_" + value;
                     text = Gun.String.ShopItem(value, "Title");
-                    icon2 = "Icon_Shop_" + value;
+                    iconSprite = "Icon_Shop_" + value;
                     break;
             }
 
-            if (icon2 != null)
-                SetSprite(icon, string.Empty, icon2);
+            if (iconSprite != null)
+                SetSprite(icon, string.Empty, iconSprite);
 
             if (langId != null)
             {
