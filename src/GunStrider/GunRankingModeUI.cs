@@ -286,8 +286,6 @@ public class GunRankingModeUI : GunUIBase
 
 	private void OnLeaderBoardSuccess(S_LeaderBoard pkt, object userData)
 	{
-		var cache = (LeaderBoardCache)userData;
-		
 		// A nonzero AdditionalRank marks a paging reply. Its entries are merged into the global
 		// list already shown rather than replacing the cache.
 		if (pkt.AdditionalRank != 0)
@@ -471,10 +469,8 @@ public class GunRankingModeUI : GunUIBase
 
 		// Each entry is built from a key/value pair: the key is the account id and the value holds
 		// the rank and record.
-		var entries = leaderBoard.Select(x => new SortedEntry(x.Key, x.Value))
+		return leaderBoard.Select(x => new SortedEntry(x.Key, x.Value))
 			.ToList();
-
-		return entries;
 	}
 
 	private static void SetRankItem(GameObject itemObj, SortedEntry entry)
