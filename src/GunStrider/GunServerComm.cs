@@ -41,7 +41,7 @@ namespace GunStrider
 
 		#region IEnumerator
 
-		public void Send<TRespone>(string path, object request, System.Action<TRespone, object> onResponse = null, System.Action<int, object> onError = null, object userData = null)
+		public void Send<TResponse>(string path, object request, System.Action<TResponse, object> onResponse = null, System.Action<int, object> onError = null, object userData = null)
 		{
 			StartCoroutine(SendRoutine(path, request, onResponse, onError, userData));
 		}
@@ -59,8 +59,6 @@ namespace GunStrider
 			reqHeader.Add("x-dm-sid", mSessionId);
 			reqHeader.Add("x-dm-c", mCipherKey.FromBytesToBase64());
 
-			Dictionary<string, string> rspHeader;
-			byte[] encRspBin;
 			try
 			{
 				LDebug.Log("REQUEST SEND", reqType, fullUrl, request.ToDebugString());
@@ -77,7 +75,7 @@ namespace GunStrider
 					}
 					// time out!
 					if (onError != null)
-						onError(-999, userData);
+						onError((int)ResponseError.ERR_NOCONNECT_INTERNET, userData);
 					mSending = false;
 					yield break;
 				}
@@ -112,10 +110,7 @@ namespace GunStrider
 				}
 				else
 				{
-					rspHeader = new Dictionary<string, string>(www.responseHeaders, StringComparer.OrdinalIgnoreCase);
-
-					encRspBin = wwwBytes;
-					byte[] rspBin = mCipherKey.Decrypt(encRspBin);
+					byte[] rspBin = mCipherKey.Decrypt(wwwBytes);
 
 					string detail = PacketUtility.ToProtoBufString(rspBin, rspType);
 
