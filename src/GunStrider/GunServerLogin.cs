@@ -55,8 +55,7 @@ namespace GunStrider
 
 			if (success)
 			{
-				PlatformUserInfo user = Gun.Platform.UserInfo;
-				SendLoginPacket(user);
+				SendLoginPacket(Gun.Platform.UserInfo);
 			}
 			else
 			{
@@ -115,7 +114,7 @@ namespace GunStrider
 			}
 			catch
 			{
-				OnLoginError(-1000, null);
+				OnLoginError((int)ResponseError.ERR_UNKNOWN, null);
 			}
 		}
 
