@@ -255,10 +255,10 @@ namespace GunStrider
 				mFobbidenWords = Gun.Assets.FobbidenWords.text.Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
 			}
 			// Only the name is lowercased, so list entries must already be lowercase to match.
-			string name2 = name.ToLower();
+			string lowerName = name.ToLower();
 			foreach (var word in mFobbidenWords)
 			{
-				if (name2.Contains(word))
+				if (lowerName.Contains(word))
 				{
 					return true;
 				}
