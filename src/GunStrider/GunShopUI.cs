@@ -105,10 +105,10 @@ public class GunShopUI : GunUIBase {
 		// Items are built once; later calls only rebind labels and selection on the existing
 		// objects.
 		if (mItem==null) {
-			var ary = shopData.OrderBy(x=>x.Value.listOrder).ToArray();
+			var orderedItems = shopData.OrderBy(x=>x.Value.listOrder).ToArray();
 			mItem = new Dictionary<string,GameObject>();
 			
-			mScroll.Add(ary, (index, data, itemObj)=> {
+			mScroll.Add(orderedItems, (index, data, itemObj)=> {
 				var productId = data.Key;
 				
 				GunClickable.SetAction(itemObj, "Background", ()=>OnSelectButton(productId));
@@ -117,7 +117,7 @@ public class GunShopUI : GunUIBase {
 			
 			// First throws if the shop data holds only ad items.
 			if (mSelectedId == null)
-				mSelectedId = ary.First(x=>x.Value.type != ShopItemType.Ads).Key;
+				mSelectedId = orderedItems.First(x=>x.Value.type != ShopItemType.Ads).Key;
 		}
 
 		foreach (var pair in mItem) {
