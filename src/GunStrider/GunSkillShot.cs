@@ -108,12 +108,12 @@ namespace GunStrider
 
             // The charge sound plays only when the gauge crosses a whole-shell boundary, not on
             // every partial gain.
-            int prevSoot = LMath.Floor( mCurrentGauge );
+            int prevShells = LMath.Floor( mCurrentGauge );
             // Clamped so the gauge never goes above the number of shells.
             mCurrentGauge = LMath.Min( mCurrentGauge + mGaugePerKill, mMaxCount );
 
-            int currSoot = LMath.Floor( mCurrentGauge );
-            if( currSoot > prevSoot )
+            int currShells = LMath.Floor( mCurrentGauge );
+            if( currShells > prevShells )
             {
                 mSkillChargeSound.Play();
             }
