@@ -18,7 +18,7 @@ namespace GunStrider
         private StageDifficulty mPhaseDifficulty;
         private int mRepeatCount;
         private Dictionary<GunGameData.NpcDataT, float> mCivilianList;
-        private float mSpawnInternal;
+        private float mSpawnInterval;
 
         private float mEnemyRemainTime;
         private float mCivilianRemainTime;
@@ -51,7 +51,7 @@ namespace GunStrider
             mRepeatCount = repeatCount;
             // Each repeat shifts the interval by the modification, floored at 0.1s so a negative
             // modification cannot reach zero. Example: 2.0 + 3 * -0.7 = -0.1, which becomes 0.1.
-            mSpawnInternal = LMath.Max(0.1f, phaseData.spawnInterval + repeatCount * spawnIntervalModification);
+            mSpawnInterval = LMath.Max(0.1f, phaseData.spawnInterval + repeatCount * spawnIntervalModification);
             // Civilian weights come from the NPC data that matches this phase's difficulty, keyed
             // by its ratio, for use in weighted selection.
             mCivilianList = Gun.GameData.NpcData
@@ -90,7 +90,7 @@ namespace GunStrider
             SetSpawnOverride(0, 0, false);
             // After an override the regular interval restarts in full, instead of firing right
             // away from the zeroed timer.
-            mEnemyRemainTime = mSpawnInternal;
+            mEnemyRemainTime = mSpawnInterval;
         }
 
         public void Update(float deltaTime)
@@ -126,7 +126,7 @@ namespace GunStrider
             {
                 // The timer is reset to a fixed value, not added to, so overshoot in a long frame
                 // is dropped.
-                mEnemyRemainTime = mOverrideInterval > 0 ? mOverrideInterval : mSpawnInternal;
+                mEnemyRemainTime = mOverrideInterval > 0 ? mOverrideInterval : mSpawnInterval;
                 SpawnEnemies();
                 if (! mNoCivilian)
                     SpawnCivilians();
@@ -252,7 +252,7 @@ namespace GunStrider
 
             // Six spawn slots: indices 0 to 2 are the left side and 3 to 5 the right, which
             // matches SkillAttack.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < GunSpawnList.MaxCount; i++)
             {
                 var npc = mSpawnList.GetSpawnedNpc(i);
                 if (npc != null)
