@@ -308,15 +308,13 @@ namespace GunStrider
             // Skill shots hit one side: slots 0 to 2 for left, 3 to 5 for right.
             int startIndex = shootLeft ? 0 : 3;
 
-            bool hitAny = false;
             List<GunNpcBase> targetList = new List<GunNpcBase>();
             for (int i = 0; i < 3; i++)
             {
                 var target = mSpawnList.GetSpawnedNpc(startIndex + i);
                 if (target != null)
                 {
-                    // hitAny is only ever set here and is not read afterwards.
-                    hitAny |= OnPlayerFire(target, (int)mPlayer.Stat.skillAtk);
+                    OnPlayerFire(target, (int)mPlayer.Stat.skillAtk);
                     targetList.Add(target);
                 }
             }
@@ -511,7 +509,7 @@ namespace GunStrider
 
             // Selects one of four consecutive pool types starting at Effect_SkillBullet1, with the
             // advance level clamped to 0 to 3.
-            var poolType = (GunObjectPool.Type)(GunObjectPool.Type.Effect_SkillBullet1 + LMath.Clamp(atk, 0, 3));
+            var poolType = GunObjectPool.Type.Effect_SkillBullet1 + LMath.Clamp(atk, 0, 3);
 
             for (int i = 0; i < posArr.Length; i++)
             {
