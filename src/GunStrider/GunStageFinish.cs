@@ -87,7 +87,6 @@ namespace GunStrider
             //-----------------------------------------------------------
             // ! 서버에서 결과 패킷이 올때까지 기다린다.	
             //-----------------------------------------------------------
-            float waitTime = Time.unscaledTime;
             // Only the success, failure and give-up handlers set this flag, so the result UI never
             // opens before one of them runs.
             while (!mStageResultReceived)
@@ -173,11 +172,11 @@ namespace GunStrider
             record.Seconds = LMath.Round(mStage.Time);
             record.ShapeId = mStage.Player.ShapeId;
 
-            C_StageResult c_packet = new C_StageResult();
-            c_packet.RunId = mStage.RunId;
-            c_packet.StageFailed = !mSuccess;
-            c_packet.Record = record;
-            c_packet.PlayLog = mStage.PlayLog;
+            C_StageResult pkt = new C_StageResult();
+            pkt.RunId = mStage.RunId;
+            pkt.StageFailed = !mSuccess;
+            pkt.Record = record;
+            pkt.PlayLog = mStage.PlayLog;
             // Clearing stage 8 in staging mode turns on the ranking guide flag and saves it before
             // BitFlags are copied into the packet, so the server gets the new flag.
             if (mSuccess && mStage.StageType == StageType.Staging)
@@ -188,10 +187,10 @@ namespace GunStrider
                     Gun.LocalData.Save();
                 }
             }
-            c_packet.BitFlags = Gun.LocalData.BitFlags;
+            pkt.BitFlags = Gun.LocalData.BitFlags;
 
             Gun.ServerComm.Send<S_StageResult>("StageResult",
-                c_packet, OnStageResultSuccess, OnStageResultError);
+                pkt, OnStageResultSuccess, OnStageResultError);
 
             // Kept for the result UI even when the server answer is later given up and the packet
             // is null.
