@@ -166,7 +166,7 @@ namespace GunStrider
             Ray ray = mCamera.ScreenPointToRay(pos);
 
             // 1단계 : Header에 대한 판정
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < GunSpawnList.MaxCount; ++i)
             {
                 GunNpcBase npcBase = mSpawnList.GetSpawnedNpc(i);
                 if (npcBase != null && npcBase.CheckTouch(ray, true))
@@ -176,7 +176,7 @@ namespace GunStrider
             }
 
             //2단계 몸체에 대한 판정
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < GunSpawnList.MaxCount; ++i)
             {
                 GunNpcBase npcBase = mSpawnList.GetSpawnedNpc(i);
                 if (npcBase != null && npcBase.CheckTouch(ray, false))
