@@ -136,10 +136,10 @@ public class GunStageModeUI : GunUIBase {
 			string stage = stageId > 8 ? stageId > 16 ? "Hard" : "Normal" : "Easy";
 			var item = this.FindChild(string.Format("StageList/Stage_{0}/Stage_Button_{1:D2}", stage, stageId));
 			// Uncleared stages get the default record, whose Point is 0.
-			var @record = stageId <= maxClearedStageId ? Gun.Account.GetStageRecord(stageId) : default(StageRecord);
+			var record = stageId <= maxClearedStageId ? Gun.Account.GetStageRecord(stageId) : default(StageRecord);
 			var isRecommended = (stageId == maxClearedStageId+1);
 			
-			SetStageItem(stageId, item, @record, isRecommended);
+			SetStageItem(stageId, item, record, isRecommended);
 		}
 	}
 
@@ -193,7 +193,7 @@ public class GunStageModeUI : GunUIBase {
 
 	void OnBackgroundDrag(Vector2 delta) {
 		// Converts screen pixels to the 1280-unit UI width so a full-screen drag moves one page.
-		float dx = delta.x * 1280f / Screen.width;
+		float dx = delta.x * ViewWidth / Screen.width;
 		float posx = mStageList.localPosition.x + dx;
 		mStageList.localPosition = new Vector3(posx, 0, 0);
 		mBackground.localPosition = new Vector3(posx/17f, 0, 0); // 추가 스크롤 비율 = 1280/75
