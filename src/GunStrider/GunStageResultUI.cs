@@ -369,13 +369,13 @@ namespace GunStrider
 		
         void LoadCharModel()
         {
-			var touchpad = gameObject.FindChild("Character_Model");
+			var modelRoot = gameObject.FindChild("Character_Model");
 			// The touchpad component is added only once.
-			if (mTouchpad == null) mTouchpad = touchpad.FindChild("Touchpad").AddComponent<GunModelTouchpad>();
+			if (mTouchpad == null) mTouchpad = modelRoot.FindChild("Touchpad").AddComponent<GunModelTouchpad>();
 			
             var modelId = mStage.Player.ShapeId;
             var model = GunPlayer.Create(modelId);
-            GameObject modelBase = touchpad.FindChild("ModelBase");
+            GameObject modelBase = modelRoot.FindChild("ModelBase");
             model.InitForLobby(modelBase.transform, Vector3.zero, Gun.Account.HaveMuffler());
             mTouchpad.SetPlayer(model);
             model.AttachedGun.Attach(mStage.Player.AttachedGun.Asset);
