@@ -218,7 +218,7 @@ namespace GunStrider
         {
             mFreeze = freeze;
             // The streak panel hides during the freeze and shows again only if a streak is active.
-            mChainKillUI.SetActive((int)mChainKill > 0 && !mFreeze);
+            mChainKillUI.SetActive(mChainKill > 0 && !mFreeze);
         }
 
         public void ReplayChainKillTick(ChainKillBulletAction data)
