@@ -70,7 +70,7 @@ namespace GunStrider
             int index = 0;
             foreach (T itemData in data)
             {
-                GameObject itemObj = GameObject.Instantiate(mItemPrefab) as GameObject;
+                GameObject itemObj = GameObject.Instantiate(mItemPrefab);
                 itemObj.SetActive(true);
 
                 // The filler runs before parenting, while the clone is still outside the grid's
@@ -89,7 +89,7 @@ namespace GunStrider
         {
             for (int i = 0; i < count; ++i)
             {
-                GameObject itemObj = GameObject.Instantiate(mItemPrefab) as GameObject;
+                GameObject itemObj = GameObject.Instantiate(mItemPrefab);
                 itemObj.SetActive(true);
 
                 fillItemDataAction(i, itemObj);
@@ -102,7 +102,7 @@ namespace GunStrider
 
         public GameObject AddItem()
         {
-            GameObject itemObj = GameObject.Instantiate(mItemPrefab) as GameObject;
+            GameObject itemObj = GameObject.Instantiate(mItemPrefab);
             itemObj.SetActive(true);
 
             itemObj.transform.SetParent(mGridTm, false);
