@@ -511,22 +511,22 @@ namespace GunStrider
 			int advLevel = Gun.Account.GetPlayerAdvanceLevel(advKey);
 			var nextAdvData = Gun.GameData.PlayerAdvanceData.GetAdvanceData(advKey, advLevel+1);
 
-			GameObject buyObj = mAbilityButtons[0];
-			GameObject upgradeObj = mAbilityButtons[1];
+			GameObject upgradeObj = mAbilityButtons[0];
+			GameObject maxObj = mAbilityButtons[1];
 			GameObject shopObj = mAbilityButtons[2];
 
 			// The ability buttons depend on whether the shown character is owned; an unowned one
 			// only offers the shop.
-			bool showBuy = mAbilityCharInven && (nextAdvData != null);
-			bool showUpdate = mAbilityCharInven && (nextAdvData == null) && (advLevel > 0);
+			bool showUpgrade = mAbilityCharInven && (nextAdvData != null);
+			bool showMax = mAbilityCharInven && (nextAdvData == null) && (advLevel > 0);
 			bool showShop = !mAbilityCharInven;
 
-			buyObj.SetActive(showBuy);
-			if (showBuy)
+			upgradeObj.SetActive(showUpgrade);
+			if (showUpgrade)
 			{
-				SetPriceLabel(buyObj, "Icon_Gold/Gold_Label", nextAdvData.price);
+				SetPriceLabel(upgradeObj, "Icon_Gold/Gold_Label", nextAdvData.price);
 			}
-			upgradeObj.SetActive(showUpdate);
+			maxObj.SetActive(showMax);
 			shopObj.SetActive(showShop);
 		}
 
