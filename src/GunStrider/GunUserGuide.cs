@@ -42,7 +42,6 @@ namespace GunStrider {
 		System.Action mChainGuide;
 
 		public GunUserGuide() {
-			var ngui = GameObject.Find("NGUI");
 			mGuidePanel = GameObject.Find("NGUI/TopMostLayer/Guide").transform;
 		}
 
@@ -155,12 +154,12 @@ namespace GunStrider {
 				// First throws when no Ads shop item exists and int.Parse throws on a malformed
 				// value; both cases leave the badge off.
 				var shopItem = Gun.GameData.ShopData.First(x => x.Value.type == ShopItemType.Ads);
-				var second = int.Parse(shopItem.Value.data);
+				var cooldownSec = int.Parse(shopItem.Value.data);
 				// Ads are available once the configured cooldown in seconds has elapsed since the
 				// last shown ad. For example, shown at 1000 with a cooldown of 300 gives a diff of
 				// 0 at 1300.
-				var diff = Gun.Account.AdShownTime + second - LDateTime.Now;
-				enabled = (diff <= 0) ? true : false;
+				var diff = Gun.Account.AdShownTime + cooldownSec - LDateTime.Now;
+				enabled = diff <= 0;
 			} catch {
 				enabled = false;
 			}
@@ -199,21 +198,21 @@ namespace GunStrider {
 					// after the call.
 					PauseAndGuide(npc, "EnemyAppear");
 					mResumeCondition = ResumeCondition.Kill;
-					mKillGuideEnemy = npc as GunEnemy;
+					mKillGuideEnemy = enemy;
 				} else if(LocalBitFlags.Guide_EnemyBalance.IsOff() && enemy.Data.type == EnemyType.Balance) {
 					LocalBitFlags.Guide_EnemyBalance.Set(true);
 					Gun.LocalData.Save();
 
 					PauseAndGuide(npc, "EnemyBalance");
 					mResumeCondition = ResumeCondition.Kill;
-					mKillGuideEnemy = npc as GunEnemy;
+					mKillGuideEnemy = enemy;
 				} else if(LocalBitFlags.Guide_EnemyTanker.IsOff() && enemy.Data.type == EnemyType.Tanker) {
 					LocalBitFlags.Guide_EnemyTanker.Set(true);
 					Gun.LocalData.Save();
 
 					PauseAndGuide(npc, "EnemyTanker");
 					mResumeCondition = ResumeCondition.Kill;
-					mKillGuideEnemy = npc as GunEnemy;
+					mKillGuideEnemy = enemy;
 				}
 			} else if(npc is GunCivilian && LocalBitFlags.Guide_Npc.IsOff()) {
 				LocalBitFlags.Guide_Npc.Set(true);
