@@ -15,11 +15,11 @@ namespace GunStrider
 
         static string StatString(string statName, int value, string color)
         {
-            var statF = Gun.String.StatName(statName);
+            var displayName = Gun.String.StatName(statName);
             var unit = Gun.String.StatUnit(statName);
             // Produces NGUI markup such as "Atk [ffffff]+5%[-]". The color is a hex code without a
             // '#'.
-            return string.Format("{0} [{3}]+{1}{2}[-]", statF, value, unit, color);
+            return string.Format("{0} [{3}]+{1}{2}[-]", displayName, value, unit, color);
         }
 
         public static string[] GetStatList(GunGameData.StatValues data, string color="ffffff")
