@@ -83,8 +83,8 @@ namespace GunStrider
 
         void AddControl(Control ctrl)
         {
-            var second = this.mControls[0];
-            ctrl.MaxDist = GetMaxDistance(second, ctrl);
+            var newest = this.mControls[0];
+            ctrl.MaxDist = GetMaxDistance(newest, ctrl);
             // Snapshots that moved 0.01 or less are dropped, so a trail only forms from motion.
             if (ctrl.MaxDist > 0.01f)
             {
