@@ -25,38 +25,35 @@ namespace Newtonsoft.Json.Utilities
             {
                 return this.AddValue(key);
             }
-            TValue local = default(TValue);
-            bool flag = this._store.TryGetValue(key, out local);
-            if (flag)
+            TValue value;
+            if (this._store.TryGetValue(key, out value))
             {
-                return local;
+                return value;
             }
             return this.AddValue(key);
         }
 
         private TValue AddValue(TKey key)
         {
-            TValue local = this._creator(key);
-            object @lock = this._lock;
-            lock (@lock)
+            TValue value = this._creator(key);
+            lock (this._lock)
             {
-                TValue local2;
+                TValue storedValue;
                 if (this._store == null)
                 {
                     this._store = new Dictionary<TKey, TValue>();
-                    this._store[key] = local;
-                    return local;
+                    this._store[key] = value;
+                    return value;
                 }
-                bool flag = this._store.TryGetValue(key, out local2);
-                if (flag)
+                if (this._store.TryGetValue(key, out storedValue))
                 {
-                    return local2;
+                    return storedValue;
                 }
-                Dictionary<TKey, TValue> dictionary = new Dictionary<TKey, TValue>(this._store);
-                dictionary[key] = local;
-                this._store = dictionary;
+                Dictionary<TKey, TValue> newStore = new Dictionary<TKey, TValue>(this._store);
+                newStore[key] = value;
+                this._store = newStore;
             }
-            return local;
+            return value;
         }
     }
 }
