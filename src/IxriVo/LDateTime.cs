@@ -6,7 +6,7 @@ namespace IxriVo
     public static class LDateTime
     {
         private static int mSyncOffset;
-        private static DateTime mPivot = new DateTime(0x7d0, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static DateTime mPivot = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         public static int Now
         {
             get
@@ -28,26 +28,26 @@ namespace IxriVo
 
         public static string TimeStr(int second, string fmt = null)
         {
-            int num = second / 0x15180;
-            second -= num * 0x15180;
-            int num5 = second / 3600;
-            int num6 = num5 + (num * 0x18);
-            second -= num5 * 0xe10;
-            int num7 = second / 60;
-            int num8 = num7 + (num6 * 60);
-            second -= num7 * 60;
+            int days = second / 86400;
+            second -= days * 86400;
+            int hours = second / 3600;
+            int totalHours = hours + (days * 24);
+            second -= hours * 3600;
+            int minutes = second / 60;
+            int totalMinutes = minutes + (totalHours * 60);
+            second -= minutes * 60;
             if (fmt == null)
             {
-                return string.Format("{0}:{1:D2}", num8, second);
+                return string.Format("{0}:{1:D2}", totalMinutes, second);
             }
             StringBuilder builder = new StringBuilder(fmt);
-            builder.Replace("{D}", num.ToString());
-            builder.Replace("{H}", num5.ToString());
-            builder.Replace("{HH}", num5.ToString("D2"));
-            builder.Replace("{TH}", num6.ToString());
-            builder.Replace("{M}", num7.ToString());
-            builder.Replace("{MM}", num7.ToString("D2"));
-            builder.Replace("{TM}", num8.ToString());
+            builder.Replace("{D}", days.ToString());
+            builder.Replace("{H}", hours.ToString());
+            builder.Replace("{HH}", hours.ToString("D2"));
+            builder.Replace("{TH}", totalHours.ToString());
+            builder.Replace("{M}", minutes.ToString());
+            builder.Replace("{MM}", minutes.ToString("D2"));
+            builder.Replace("{TM}", totalMinutes.ToString());
             builder.Replace("{S}", second.ToString());
             builder.Replace("{SS}", second.ToString("D2"));
             return builder.ToString();
@@ -72,7 +72,7 @@ namespace IxriVo
             get
             {
                 DateTime now = DateTime.UtcNow;
-                return ((now.Year * 0x2710) + (now.Month * 100) + now.Day);
+                return ((now.Year * 10000) + (now.Month * 100) + now.Day);
             }
         }
     }
