@@ -7,30 +7,30 @@ namespace IxriVo
     {
         public static byte[] Encrypt(byte[] bytes, byte[] key)
         {
-            int num1 = bytes.Length;
+            int length = bytes.Length;
             int index = 0;
-            int num3 = 0;
-            while (index <= (num1 - 3))
+            int keyIndex = 0;
+            while (index <= (length - 3))
             {
-                byte num4 = key[num3++];
-                if (num3 == key.Length)
+                byte keyByte = key[keyIndex++];
+                if (keyIndex == key.Length)
                 {
-                    num3 = 0;
+                    keyIndex = 0;
                 }
-                byte num5 = bytes[index];
-                byte num6 = bytes[index + 1];
-                byte num7 = bytes[index + 2];
-                bytes[index] = (byte)(num7 ^ num4);
-                bytes[index + 1] = (byte)(num5 ^ num4);
-                bytes[index + 2] = (byte)(num6 ^ num4);
+                byte b0 = bytes[index];
+                byte b1 = bytes[index + 1];
+                byte b2 = bytes[index + 2];
+                bytes[index] = (byte)(b2 ^ keyByte);
+                bytes[index + 1] = (byte)(b0 ^ keyByte);
+                bytes[index + 2] = (byte)(b1 ^ keyByte);
                 index += 3;
             }
-            while (index < num1)
+            while (index < length)
             {
-                bytes[index] = (byte)(bytes[index] ^ key[num3++]);
-                if (num3 == key.Length)
+                bytes[index] = (byte)(bytes[index] ^ key[keyIndex++]);
+                if (keyIndex == key.Length)
                 {
-                    num3 = 0;
+                    keyIndex = 0;
                 }
                 index++;
             }
@@ -39,30 +39,30 @@ namespace IxriVo
 
         public static byte[] Decrypt(byte[] bytes, byte[] key)
         {
-            int num1 = bytes.Length;
+            int length = bytes.Length;
             int index = 0;
-            int num3 = 0;
-            while (index <= (num1 - 3))
+            int keyIndex = 0;
+            while (index <= (length - 3))
             {
-                byte num4 = key[num3++];
-                if (num3 == key.Length)
+                byte keyByte = key[keyIndex++];
+                if (keyIndex == key.Length)
                 {
-                    num3 = 0;
+                    keyIndex = 0;
                 }
-                byte num5 = bytes[index];
-                byte num6 = bytes[index + 1];
-                byte num7 = bytes[index + 2];
-                bytes[index] = (byte)(num6 ^ num4);
-                bytes[index + 1] = (byte)(num7 ^ num4);
-                bytes[index + 2] = (byte)(num5 ^ num4);
+                byte b0 = bytes[index];
+                byte b1 = bytes[index + 1];
+                byte b2 = bytes[index + 2];
+                bytes[index] = (byte)(b1 ^ keyByte);
+                bytes[index + 1] = (byte)(b2 ^ keyByte);
+                bytes[index + 2] = (byte)(b0 ^ keyByte);
                 index += 3;
             }
-            while (index < num1)
+            while (index < length)
             {
-                bytes[index] = (byte)(bytes[index] ^ key[num3++]);
-                if (num3 == key.Length)
+                bytes[index] = (byte)(bytes[index] ^ key[keyIndex++]);
+                if (keyIndex == key.Length)
                 {
-                    num3 = 0;
+                    keyIndex = 0;
                 }
                 index++;
             }
@@ -78,15 +78,15 @@ namespace IxriVo
         {
             string text = LJson.ToJson(obj, false);
             byte[] bytes = Encoding.UTF8.GetBytes(text);
-            byte[] crypted = !compress ? bytes : LCompressor.Compress(bytes);
-            return Encrypt(crypted, key);
+            byte[] packed = !compress ? bytes : LCompressor.Compress(bytes);
+            return Encrypt(packed, key);
         }
 
         public static object DecodeObject(byte[] crypted, Type type, byte[] key, bool compressed)
         {
             byte[] bytes = Decrypt((byte[])crypted.Clone(), key);
-            byte[] buffer2 = !compressed ? bytes : LCompressor.Decompress(bytes);
-            string text = Encoding.UTF8.GetString(buffer2);
+            byte[] unpacked = !compressed ? bytes : LCompressor.Decompress(bytes);
+            string text = Encoding.UTF8.GetString(unpacked);
             return LJson.FromJson(text, type);
         }
 
