@@ -35,9 +35,9 @@ namespace IxriVo
             this.mBuffer.Clear();
             while (true)
             {
-                bool flag;
-                string item = this.GetValue(out flag);
-                if (flag)
+                bool lastValue;
+                string item = this.GetValue(out lastValue);
+                if (lastValue)
                 {
                     if ((this.mBuffer.Count == 0) && (item.Length == 0))
                     {
@@ -82,12 +82,12 @@ namespace IxriVo
             }
             if (length < list.Count)
             {
-                string[] strArray = new string[list.Count - length];
+                string[] rest = new string[list.Count - length];
                 for (int j = length; j < list.Count; j++)
                 {
-                    strArray[j - length] = list[j];
+                    rest[j - length] = list[j];
                 }
-                return strArray;
+                return rest;
             }
             return new string[0];
         }
@@ -130,8 +130,8 @@ namespace IxriVo
                 this.mPos++;
             }
             int startIndex = this.mPos;
-            int index = startIndex;
-            bool flag = false;
+            int endIndex = startIndex;
+            bool hasDoubledQuote = false;
             while (true)
             {
                 if (this.mPos == this.mLength)
@@ -147,8 +147,8 @@ namespace IxriVo
                         if ((this.mPos < this.mLength) && (this.mText[this.mPos] == '"'))
                         {
                             this.mPos++;
-                            flag = true;
-                            index = this.mPos;
+                            hasDoubledQuote = true;
+                            endIndex = this.mPos;
                         }
                         else
                         {
@@ -157,7 +157,7 @@ namespace IxriVo
                     }
                     else
                     {
-                        index = this.mPos;
+                        endIndex = this.mPos;
                     }
                 }
                 else
@@ -178,16 +178,16 @@ namespace IxriVo
                     }
                     if (status == 0)
                     {
-                        index = this.mPos;
+                        endIndex = this.mPos;
                     }
                 }
             }
-            string str = this.mText.Substring(startIndex, index - startIndex);
-            if (flag)
+            string value = this.mText.Substring(startIndex, endIndex - startIndex);
+            if (hasDoubledQuote)
             {
-                str = str.Replace("\"\"", "\"");
+                value = value.Replace("\"\"", "\"");
             }
-            return str;
+            return value;
         }
     }
 }
