@@ -25,16 +25,16 @@ namespace IxriVo
                 value = string.Empty;
             }
             // Blanks at either end are quoted, as the reader drops them outside quotes.
-            bool flag = (value.Length > 0) && (char.IsWhiteSpace(value[0]) || char.IsWhiteSpace(value[value.Length - 1]));
-            if ((value.IndexOfAny(new char[] { '\n', '\r', ',', '"' }) != -1) || flag)
+            bool blankAtEnd = (value.Length > 0) && (char.IsWhiteSpace(value[0]) || char.IsWhiteSpace(value[value.Length - 1]));
+            if ((value.IndexOfAny(new char[] { '\n', '\r', ',', '"' }) != -1) || blankAtEnd)
             {
-                int length = this.mBuilder.Length;
+                int start = this.mBuilder.Length;
                 this.mBuilder.Append("\"");
                 this.mBuilder.Append(value);
                 this.mBuilder.Append("\"");
                 if (value.Contains("\""))
                 {
-                    this.mBuilder.Replace("\"", "\"\"", length + 1, value.Length);
+                    this.mBuilder.Replace("\"", "\"\"", start + 1, value.Length);
                 }
             }
             else
