@@ -152,52 +152,52 @@ namespace IxriVo
 
         public static float Cos(float radian)
         {
-            return (float)Math.Cos((double)radian);
+            return (float)Math.Cos(radian);
         }
 
         public static float Sin(float radian)
         {
-            return (float)Math.Sin((double)radian);
+            return (float)Math.Sin(radian);
         }
 
         public static float Tan(float radian)
         {
-            return (float)Math.Tan((double)radian);
+            return (float)Math.Tan(radian);
         }
 
         public static float Atan(float value)
         {
-            return (float)Math.Atan((double)value);
+            return (float)Math.Atan(value);
         }
 
         public static float Atan2(float y, float x)
         {
-            return (float)Math.Atan2((double)y, (double)x);
+            return (float)Math.Atan2(y, x);
         }
 
         public static float Acos(float value)
         {
-            return (float)Math.Acos((double)value);
+            return (float)Math.Acos(value);
         }
 
         public static float Asin(float value)
         {
-            return (float)Math.Asin((double)value);
+            return (float)Math.Asin(value);
         }
 
         public static int Ceiling(float x)
         {
-            return (int)Math.Ceiling((double)x);
+            return (int)Math.Ceiling(x);
         }
 
         public static int Floor(float x)
         {
-            return (int)Math.Floor((double)x);
+            return (int)Math.Floor(x);
         }
 
         public static int Round(this float x)
         {
-            return (int)Math.Round((double)x);
+            return (int)Math.Round(x);
         }
 
         public static float Fract(float x)
@@ -207,17 +207,17 @@ namespace IxriVo
 
         public static int Truncate(float x)
         {
-            return (int)Math.Truncate((double)x);
+            return (int)Math.Truncate(x);
         }
 
         public static float Sqrt(float x)
         {
-            return (float)Math.Sqrt((double)x);
+            return (float)Math.Sqrt(x);
         }
 
         public static float Pow(this float baseVal, float power)
         {
-            return (float)Math.Pow((double)baseVal, (double)power);
+            return (float)Math.Pow(baseVal, power);
         }
 
         /// <summary>
@@ -428,26 +428,26 @@ namespace IxriVo
 
         private static List<uint> InitApproxPrimeTable()
         {
-            List<uint> t = new System.Collections.Generic.List<uint>();
+            List<uint> primes = new System.Collections.Generic.List<uint>();
 
             // Builds a sorted list of primes each at least about 2% above the one before, starting
             // at 17.
-            uint num = 17;
+            uint prime = 17;
 
-            while (num != uint.MaxValue)
+            while (prime != uint.MaxValue)
             {
-                t.Add(num);
+                primes.Add(prime);
 
-                ulong next = (ulong)(num * 1.02);
+                ulong next = (ulong)(prime * 1.02);
                 if (next >= uint.MaxValue)
                 {
                     break;
                 }
 
-                num = LMath.GetNextPrime((uint)next);
+                prime = LMath.GetNextPrime((uint)next);
             }
 
-            return t;
+            return primes;
         }
 
         public static uint GetNextPrimeApproximate(uint p)
