@@ -28,9 +28,9 @@ namespace LZip
                 levelOfCompression = 10;
             }
  
-            GCHandle gCHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
+            GCHandle sourceHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
             int vlen = 0;
-            IntPtr buffer = zipCompressBuffer(gCHandle.AddrOfPinnedObject(), source.Length, levelOfCompression, ref vlen);
+            IntPtr buffer = zipCompressBuffer(sourceHandle.AddrOfPinnedObject(), source.Length, levelOfCompression, ref vlen);
             // Stays null when the native call yields no output.
             byte[] ret = null;
             if (vlen > 0 && buffer != System.IntPtr.Zero)
@@ -51,7 +51,7 @@ namespace LZip
                     ret = source;
                 }
             }
-            gCHandle.Free();
+            sourceHandle.Free();
             releaseBuffer(buffer);
             return ret;
         }
@@ -65,9 +65,9 @@ namespace LZip
             {
                 return source;
             }
-            GCHandle gCHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
+            GCHandle sourceHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
             // Skip the 8-byte tag so only the payload is decompressed.
-            IntPtr ptrSource = new System.IntPtr(gCHandle.AddrOfPinnedObject().ToInt64() + 0x08);
+            IntPtr ptrSource = new System.IntPtr(sourceHandle.AddrOfPinnedObject().ToInt64() + 8);
             int vlen = 0;
             IntPtr buffer = zipDecompressBuffer(ptrSource, source.Length - 8, ref vlen);
             byte[] ret = null;
@@ -76,7 +76,7 @@ namespace LZip
                 ret = new byte[vlen];
                 Marshal.Copy(buffer, ret, 0, vlen);
             }
-            gCHandle.Free();
+            sourceHandle.Free();
             releaseBuffer(buffer);
             return ret;
         }
