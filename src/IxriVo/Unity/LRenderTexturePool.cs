@@ -8,7 +8,7 @@ namespace IxriVo.Unity
     {
         class Item
         {
-            public bool InActive;
+            public bool InUse;
             public RenderTexture Texture;
         };
 
@@ -27,7 +27,7 @@ namespace IxriVo.Unity
         }
         
         /// <summary>
-        /// InActive is true while a texture is handed out. Returning one twice throws, and a
+        /// InUse is true while a texture is handed out. Returning one twice throws, and a
         /// texture not from the pool is ignored.
         /// </summary>
         public static void Release(RenderTexture rtt)
@@ -37,10 +37,10 @@ namespace IxriVo.Unity
             {
                 if(item.Texture == rtt)
                 {
-                    if (!item.InActive)
+                    if (!item.InUse)
                         throw new System.Exception("Not active texture returned");
 
-                    item.InActive = false;
+                    item.InUse = false;
                     break;
                 }
             }
@@ -55,16 +55,16 @@ namespace IxriVo.Unity
             int key = Hash(width, height);
             foreach(var item in mItems.EqualRange(key))
             {
-                if (item.InActive == false)
+                if (item.InUse == false)
                 {
-                    item.InActive = true;
+                    item.InUse = true;
                     item.Texture.DiscardContents();
                     return item.Texture;
                 }
             }
 
             var newItem = new Item();
-            newItem.InActive = true;
+            newItem.InUse = true;
             newItem.Texture = new RenderTexture(width, height, 24);
             newItem.Texture.Create();
 
