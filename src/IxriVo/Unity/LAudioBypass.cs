@@ -28,7 +28,7 @@ namespace IxriVo.Unity
 
 		public static void Play(int soundId, float volume = 1.0f, int loop = 0, float rate = 1.0f)
 		{
-			int streamId = mAudioBypass.Call<int>("play",soundId, volume, loop, rate);
+			mAudioBypass.Call<int>("play",soundId, volume, loop, rate);
 		}
 
 		/// <summary>
