@@ -45,7 +45,7 @@ namespace IxriVo
         public void Msg(string name, object data)
         {
             // The serialized text is not stored or written anywhere.
-            var text = LJson.ToJson(data);
+            LJson.ToJson(data);
         }
     }
 
