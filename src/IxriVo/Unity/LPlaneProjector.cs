@@ -93,8 +93,7 @@ namespace IxriVo.Unity {
         {
             mProjectOrigin = projectOrigin;
 
-            float dist = targetPlane.GetDistanceToPoint(projectOrigin);
-            mNearZ = dist;
+            mNearZ = targetPlane.GetDistanceToPoint(projectOrigin);
             //Compare distance between origin and target plane to
             // determine whether project from front face or back face
             mForward = -targetPlane.normal;
