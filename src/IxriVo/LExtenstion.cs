@@ -30,8 +30,7 @@ namespace IxriVo
 
         public static bool IsEmpty(this string s)
         {
-            const bool yes = true;
-            return string.IsNullOrEmpty(s) == yes;
+            return string.IsNullOrEmpty(s);
         }
 
         // Note : Whitespace not only can a space, but TAB, line feed, return key can be a whitespace.
